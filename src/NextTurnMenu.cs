@@ -1,0 +1,36 @@
+using UnityEngine;
+
+public class NextTurnMenu : Menu {
+    
+    // Display elements.
+    private StaticMenuImageBoard opponentImageBoard;
+    private StaticMenuBoard scoreBoard;
+    
+    private void Awake() {
+        MenuAwake();
+        gameObject.name = "Next Turn Menu";
+
+        opponentImageBoard = AddStaticImageMenuBoard(null);
+        scoreBoard = AddStaticMenuBoard(IconType.None, "Score", Size.Medium);
+        AddCommandMenuBoard(IconType.Ok, Command.Ok);
+
+    }
+
+    private void FixedUpdate() {
+        MenuFixedUpdate();
+    }
+    
+    // Interface.
+    
+    public void SetOpponentPicture(Texture2D image) {
+        opponentImageBoard.SetImage(image);
+    }
+		
+	public void SetTexts(string text, TextAlignment alignment=TextAlignment.Left) {
+		scoreBoard.SetText(text, alignment);
+	}
+	
+    private void Update() {
+        MenuUpdate();
+    }
+}
