@@ -264,7 +264,7 @@ public class ArrowFollowCamera : MonoBehaviour
 							originalViewDirection = _transform.parent.InverseTransformDirection(originalViewDirection);
 							origViewDirNotNormalized = _transform.parent.InverseTransformDirection(origViewDirNotNormalized);
 						} else if (kJerkFromMobs) {
-							Go.to(this, kHitAnimDuration, new GoTweenConfig().floatProp("animatedCameraDist", animatedCameraDist * kHitAnimFraction).setEaseType(GoEaseType.EaseOutElastic));
+							Go.to(this, kHitAnimDuration, new GoTweenConfig().floatProp("animatedCameraDist", animatedCameraDist * kHitAnimFraction).setEaseType(GoEaseType.ElasticOut));
 						}
 						hitShakeIntensity = mobShakeIntensity * Mathf.Min(1.2f, sender.hitSpeed / 90f);
 					}

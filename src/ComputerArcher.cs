@@ -102,8 +102,8 @@ public class ComputerArcher : Archer
 		case State . SEARCHING :
 			IngameMenu.instance.opponentWidget.Show
 				( isSearchingLeft ?
-					OpponentWidget.FaceExpression.SEEKING_LEFT :
-					OpponentWidget.FaceExpression.STOPPING_SHOOTING
+					OpponentWidget.FaceExpression.SEARCHING_LEFT :
+					OpponentWidget.FaceExpression.SEARCHING_RIGHT
 				) ;
 				break ;
 		case State . DRAWING_BOW :
@@ -528,8 +528,8 @@ public class ComputerArcher : Archer
 				// ToggleSearchDirection
 				isSearchingLeft = ( int ) ( stateTime / 2 ) % 2 == 0 ;
 				IngameMenu.instance.opponentWidget.Show ( isSearchingLeft ?
-					OpponentWidget.FaceExpression.SEEKING_LEFT :
-					OpponentWidget.FaceExpression.STOPPING_SHOOTING
+					OpponentWidget.FaceExpression.SEARCHING_LEFT :
+					OpponentWidget.FaceExpression.SEARCHING_RIGHT
 				) ;
 			}
 			else if ( stateTime >= stateLifetime )

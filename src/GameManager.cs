@@ -197,7 +197,7 @@ public float windStrength { get; set; }   // unit is Newton
              return;
          }
  
-         IngameMenu.instance.Hide(hideMenuGameObject: true);
+         IngameMenu.instance.Hide(immediately: true);
          Singletons.guiManager.HideGUI();
          Singletons.guiManager.FreezeControls();
  
@@ -390,7 +390,7 @@ public float windStrength { get; set; }   // unit is Newton
              {
                  if( chosenCommand == Menu.Command.Ok )
                  {
-                     if( LevelsManager.instance.level >= LevelsManager.Level.Plato && !StoreManager.Instance.HasPurchasedFinalThree() )
+                     if( LevelsManager.instance.level >= LevelsManager.Level.Fitzroy && !StoreManager.Instance.HasPurchasedFinalThree() )
                      {
                          LevelsManager.instance.FadeToBuyFinalThree();
                      }

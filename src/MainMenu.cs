@@ -10,7 +10,7 @@ public class MainMenu : Menu
 		gameObject.name = "MainMenu";
 		AddStaticMenuBoard(IconType.None, "Bowmaster", Size.Small);
 		showingResume = ConfigurationManager.Instance.GetIsUnlocked(LevelsManager.Level.Wilbur, LevelsManager.Stage.Two);
-		newGameOrContinueBoard = AddCommandMenuBoard( IconType.None, showingResume ? Command.ResumeGame : Command.NewGame);
+		newGameOrContinueBoard = AddCommandMenuBoard( IconType.None, showingResume ? Command.Continue : Command.NewGame);
 
 		AddCommandMenuBoard( IconType.None, Command.Tutorial);
 		AddCommandMenuBoard( IconType.None, Command.About);
@@ -60,7 +60,7 @@ public class MainMenu : Menu
 		MusicManager.instance.FadeTo(MusicManager.Song.MainMenu, 2.0f);
 		bool showResume = ConfigurationManager.Instance.GetIsUnlocked(LevelsManager.Level.Wilbur, LevelsManager.Stage.Two);
 		if (showResume != showingResume) {
-			newGameOrContinueBoard = ReplaceCommandMenuBoard(newGameOrContinueBoard, IconType.Play, showResume ? Command.ResumeGame : Command.NewGame);
+			newGameOrContinueBoard = ReplaceCommandMenuBoard(newGameOrContinueBoard, IconType.Play, showResume ? Command.Continue : Command.NewGame);
 			showingResume = showResume;
 		}
 		base.Show(delay, onComplete);

@@ -40,7 +40,7 @@ public class ViewControlsMenu : Menu
 											!ConfigurationManager.Instance.isTiltControl;
         if (willReturnBackToLevelSelect)
         {
-            chosenCommand = Command.NewLevelGroupMenu;
+            chosenCommand = Command.ShowFingerControlTutorial1;
         }
         else
         {
