@@ -110,6 +110,8 @@ public static class Game
 				f.SetValue(musicManager, Resources.Load<AudioClip>("Sounds/" + char.ToUpper(f.Name[0]) + f.Name.Substring(1)));
 		music.SetActive(false);
 		musicSources = new[] { Sound(null, "Source 1", null, true).gameObject, Sound(null, "Source 2", null, true).gameObject };
+		foreach (GameObject source in musicSources)   // marked as music in the scene: the sound setting leaves them on
+			source.GetComponent<SoundSource>().isMusic = true;
 
 		Obj("AdsManager").AddComponent<AdsManager>();
 		Obj("StoreManager").AddComponent<StoreManager>();
@@ -148,7 +150,6 @@ public static class Game
 		GameObject text = Obj("FullScreen Text", levels.transform, MenuBackgroundLayer, new Vector3(0, 0, -1));
 		text.AddComponent<FullScreenText>().backgroundCamera = camera;
 		Obj("Text", text.transform, MenuBackgroundLayer).AddComponent<UnityEngine.UI.Text>();
-		text.SetActive(false);
 	}
 
 	// PlayerPosition (ArcherPosition) > ArcherViewPoint (horizontal look, tilt control, view controls)

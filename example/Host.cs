@@ -176,6 +176,24 @@ public static class Host
 		return shown.OrderByDescending(t => Mathf.Round(t.Y)).ThenBy(t => t.X).ToList();
 	}
 
+	// The targets in sight: each target of the stage (the game manager's list) whose renderer is on, by
+	// name, at the point where the main camera shows its middle, the point the game aims at.
+	public static List<ScreenText> Targets()
+	{
+		var shown = new List<ScreenText>();
+		Camera camera = CameraManager.Instance != null ? CameraManager.Instance.MainCamera : null;
+		if (camera == null || !camera.enabled)
+			return shown;
+		foreach (ArrowTarget target in UnityEngine.Object.FindObjectsOfType<ArrowTarget>())
+		{
+			Renderer renderer = target.GetComponent<Renderer>();
+			Vector3 p = camera.WorldToScreenPoint(target.GetTargetPoint());
+			if (Singletons.gameManager.GetTargets().Contains(target) && renderer != null && renderer.enabled && OnScreen(p))
+				shown.Add(new ScreenText(target.name, p.x, p.y));
+		}
+		return shown.OrderByDescending(t => Mathf.Round(t.Y)).ThenBy(t => t.X).ToList();
+	}
+
 	static void Add(List<ScreenText> shown, string text, GameObject go, Vector3 at, bool readFromBehind)
 	{
 		Transform t = go.transform;

@@ -134,5 +134,11 @@ public static class Program
 			(Host.Darkness > 0.01f ? ", faded to black by " + Mathf.RoundToInt(Host.Darkness * 100) + "%" : ""));
 		foreach (ScreenText text in texts)
 			Console.WriteLine("  " + text);
+		foreach (ScreenText target in Host.Targets())
+			Console.WriteLine("  target " + target);
+		foreach (ArrowControls arrow in UnityEngine.Object.FindObjectsOfType<ArrowControls>())   // the shot arrows, as the cameras show them
+			if (arrow.State != ArrowControls.EState.Loaded)
+				Console.WriteLine("  arrow of " + arrow.owner.name + " " + arrow.State + " at " + arrow.ArrowTop +
+					(arrow.State == ArrowControls.EState.Stuck ? " in " + arrow.transform.parent.name : ""));
 	}
 }

@@ -417,7 +417,7 @@ public class Menu : MonoBehaviour, IMenuParent {
 		case Command.About:
             string path;
 	        if (TranslationManager.Instance.usedLanguage == SystemLanguage.German) {
-	            path = "German.html\t";
+	            path = "German.html";
 	        } else {
                 path = "index.html";
 	        }

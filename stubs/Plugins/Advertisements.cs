@@ -1,10 +1,12 @@
 // Unity Ads: a stand-in for the ads plug-in. It shows no ads: it logs each request and counts the
-// interstitials it was asked to show in ShowCount.
+// interstitials it was asked to show in ShowCount. Both are cleared when the engine starts anew.
 namespace UnityEngine.Advertisements
 {
 	public static class Advertisement
 	{
 		public static int ShowCount;
+
+		static Advertisement() => Engine.Resetting += () => { ShowCount = 0; isInitialized = false; };
 
 		public static bool isSupported { get { return true; } }
 

@@ -1,5 +1,5 @@
 // Prime31 EtceteraAndroid: a stand-in for the Android plug-in (web view, ask-for-review). It shows
-// nothing: it records each call in Calls and logs it.
+// nothing: it records each call in Calls (cleared when the engine starts anew) and logs it.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -8,6 +8,8 @@ namespace Prime31
 	public static class EtceteraAndroid
 	{
 		public static readonly List<string> Calls = new List<string>();
+
+		static EtceteraAndroid() => Engine.Resetting += () => { lock (Calls) Calls.Clear(); };
 
 		public static void showWebView(string url)
 		{

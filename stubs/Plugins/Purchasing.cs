@@ -1,7 +1,9 @@
 // Unity IAP (UnityEngine.Purchasing): a stand-in for the billing service. It answers unpaid: it
 // initialises with the products it was given (neutral title, price "$1.99") and every purchase fails
-// with PaymentDeclined. Callbacks come a few frames later from a hidden runner. Nothing here can make
-// it pay: only test code may build a PurchaseEventArgs and hand it to a listener itself.
+// with PaymentDeclined. Callbacks come a few frames later from a hidden runner. As the real service,
+// an initialisation made offline does not fail: it keeps trying in the background (every 30 s here)
+// until the device is online; a listener's new Initialize replaces its pending one. Nothing here can
+// make it pay: only test code may build a PurchaseEventArgs and hand it to a listener itself.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -162,7 +164,7 @@ namespace UnityEngine.Purchasing
 			}
 			Debug.Log("Purchasing: Initialize with " + products.Count + " product(s)");
 			StandInStore store = new StandInStore(listener, new ProductCollection(products.ToArray()));
-			PurchasingRunner.Later(() =>
+			PurchasingRunner.Later(listener, () =>
 			{
 				if (products.Count == 0)
 				{
@@ -227,24 +229,29 @@ namespace UnityEngine.Purchasing
 	internal class PurchasingRunner : MonoBehaviour
 	{
 		private const int DelayFrames = 5;
+		private const int RetryFrames = 1500;
 
 		private class Pending
 		{
 			public int framesLeft;
 			public Action action;
+			public IStoreListener initialising;   // an initialisation needs the network
 		}
 
 		private static PurchasingRunner current;
 		private static int lastFrame = -1;
 		private readonly List<Pending> pending = new List<Pending>();
 
-		internal static void Later(Action action)
+		internal static void Later(Action action) => Later(null, action);
+
+		internal static void Later(IStoreListener initialising, Action action)
 		{
 			int frame = Time.frameCount;
 			if (frame < lastFrame) current = null; // the engine was started anew
 			lastFrame = frame;
 			if (current == null) current = new GameObject("Purchasing").AddComponent<PurchasingRunner>();
-			current.pending.Add(new Pending { framesLeft = DelayFrames, action = action });
+			if (initialising != null) current.pending.RemoveAll(p => p.initialising == initialising);
+			current.pending.Add(new Pending { framesLeft = DelayFrames, action = action, initialising = initialising });
 		}
 
 		private void Update()
@@ -252,6 +259,12 @@ namespace UnityEngine.Purchasing
 			foreach (Pending p in pending.ToArray())
 			{
 				if (--p.framesLeft > 0) continue;
+				if (p.initialising != null && Application.internetReachability == NetworkReachability.NotReachable)
+				{
+					Debug.Log("Purchasing: the store cannot be reached (offline); trying again in 30 s");
+					p.framesLeft = RetryFrames;
+					continue;
+				}
 				pending.Remove(p);
 				p.action();
 			}

@@ -1,5 +1,7 @@
 // Part of the stand-in for Unity's engine: the legacy Animation component with its AnimationStates,
-// and the Animator's look-at settings. Nothing is animated; states keep their time, speed and wrap mode.
+// and the Animator's look-at settings. States keep their time, speed and wrap mode; the only curves are
+// the default clip's local positions of the animated object (clipPositions), sampled as Unity samples
+// a clip's curves: in the frame's animation pass, after Update and before LateUpdate.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,7 +19,12 @@ namespace UnityEngine
         // Set by the prefab layouts: one clip name and length (seconds) per state; the first is the default clip.
         public string[] clipNames = new string[0];
         public float[] clipLengths = new float[0];
-        WrapMode mode = WrapMode.Default;
+        // Set by the host's scenes: the default clip's local positions of this object, evenly spaced over its length.
+        public Vector3[] clipPositions = new Vector3[0];
+        // Plays the default clip by itself once the object is awake (off unless a layout or scene turns it on).
+        public bool playAutomatically;
+        bool autoPlayed;
+        [SerializeField] WrapMode mode = WrapMode.Default;
 
         List<AnimationState> States => table.GetValue(this, a => a.clipNames.Select((n, i) => new AnimationState(
             n, i < a.clipLengths.Length ? a.clipLengths[i] : 1f, a.mode)).ToList());
@@ -50,7 +57,23 @@ namespace UnityEngine
             foreach (AnimationState s in States) s.Stop();
         }
 
-        public void Sample() { }
+        public void Sample() => Apply();
+
+        // Poses this object as the default clip has it at the clip's time, while the clip plays.
+        internal void Apply()
+        {
+            if (!enabled) return;
+            if (playAutomatically && !autoPlayed) { autoPlayed = true; Play(); }
+            if (clipPositions.Length == 0 || States.Count == 0) return;
+            AnimationState s = States[0];
+            float n = s.normalizedTime;
+            if (!s.enabled) return;
+            if (s.wrapMode == WrapMode.Loop) n -= Mathf.Floor(n);
+            else if (s.wrapMode == WrapMode.PingPong) n = Mathf.PingPong(n, 1);
+            float f = Mathf.Clamp01(n) * (clipPositions.Length - 1);
+            int i = Mathf.Min((int)f, clipPositions.Length - 2);
+            transform.localPosition = clipPositions.Length == 1 ? clipPositions[0] : Vector3.Lerp(clipPositions[i], clipPositions[i + 1], f - i);
+        }
     }
 
     public class AnimationState

@@ -6,8 +6,8 @@
 //
 // Frame order in Step(): scenes loaded asynchronously are built; Start for behaviours that have not
 // started; fixed steps (FixedUpdate, then Physics.ProcessTriggers) for the scaled time accumulated;
-// Update; callbacks from After(); invokes due; coroutines resumed; the animation pass (OnAnimatorIK
-// to the behaviours on objects with an enabled Animator); LateUpdate; OnGUI; pending
+// Update; callbacks from After(); invokes due; coroutines resumed; the animation pass (the Animations'
+// clip positions, then OnAnimatorIK to the behaviours on objects with an enabled Animator); LateUpdate; OnGUI; pending
 // destroys; then time advances by a fixed frame step of 0.02 s (times Time.timeScale) and the input
 // of this frame becomes the previous frame's (GetKeyDown and the like compare the two). Input stays
 // as the host set it until the host changes it.
@@ -183,6 +183,8 @@ namespace UnityEngine
             foreach (Coroutine c in coroutines.ToArray())
                 if (!c.done && Ready(c)) Advance(c);
             coroutines.RemoveAll(c => c.done);
+            foreach (Animation a in Object.FindObjectsOfType<Animation>())
+                a.Apply();
             foreach (MonoBehaviour mb in behaviours.ToArray())
                 if (mb.started && mb.enableSent && !mb.destroyed && mb.go.components.Any(c => c is Animator a && a.enabled))
                     Send(mb, "OnAnimatorIK", 0, true);
