@@ -2,10 +2,10 @@
  * The Tutorial scene: the deer, boar and goat flip boards (built by Levels' flip-board helper, handed
  * in by Levels.Build) and the TutorialProcess given them, as the scene would hold it.
  *
- * Placed for the tutorial's view: the level starts with the camera 20 degrees down and no tilt, so
- * the deer stands straight ahead; the boar stands 40 degrees to the left, reached once the boar's
- * step allows horizontal tilt (-50..0); the goat stands 40 degrees to the right on a rock, above the
- * first view, reached once the goat's step allows both (-50..50, and up to level).
+ * Placed for the tutorial's view (the player's eyes at (0, 1.6, 0), looking along +z): the level starts
+ * with no tilt and the camera 20 degrees down, so the deer runs straight ahead; the boar runs 45 degrees
+ * to the left, reached once the boar's step allows horizontal tilt (-50..0); the goat runs on a rock
+ * above the first view, at the right edge of the turn the goat's step allows (-50..50, and up).
  */
 using System;
 using UnityEngine;

@@ -34,7 +34,7 @@ public class AskForReviewProcess : MonoBehaviour, IMenuParent
 		{
 		case Menu.Command.Ok:
 			{
-				;
+				ConfigurationManager.Instance.askForReview_hasUserRatedCurrentVersion = true;
 			}
 			break;
 			case Menu.Command.Later:
