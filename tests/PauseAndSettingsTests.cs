@@ -8,7 +8,7 @@ public class PauseAndSettingsTests
 {
 	static ConfigurationManager Config => ConfigurationManager.Instance;
 
-	static Vector3 BoarAt() => Play.Target("Target_Boar").transform.position;
+	static Animal Standing() => Object.FindObjectsOfType<Animal>().First(a => a.currentHitPoints > 0);
 
 	// Waits for the board with the text to be up, its menu taking touches.
 	static void Up(string text) => MenuWalk.Until(() => MenuWalk.Shown(text) && Object.FindObjectsOfType<TextMesh>()
@@ -48,17 +48,18 @@ public class PauseAndSettingsTests
 		Assert.True(Singletons.gameManager.isPaused);
 		Assert.True(Singletons.guiManager.areControlsFrozen);
 		Assert.False(Singletons.gameManager.opponent.enabled);
-		Vector3 boar = BoarAt();
+		Transform board = Standing().transform;
+		Vector3 at = board.position;
 		Host.Wait(1);
-		Assert.Equal(boar, BoarAt());
+		Assert.Equal(at, board.position);
 
 		Tap(Play.T("Resume"));
 		MenuWalk.Until(() => MenuWalk.Shown("II") && !Singletons.gameManager.isPaused);
 		Assert.False(Singletons.guiManager.areControlsFrozen);
 		Assert.True(Singletons.gameManager.opponent.enabled);
 		Host.Wait(0.5f);
-		Assert.NotEqual(boar, BoarAt());
-		var (_, arrow) = Play.Aim(Play.Target("Target_Boar"));
+		Assert.NotEqual(at, board.position);
+		var (_, arrow) = Play.Aim(Standing());
 		Host.Touch((1, TouchPhase.Ended, arrow.x, arrow.y));
 		Assert.Equal(ArrowControls.EState.Flying, ArcherPlayer.instance.shotArrowControls.State);
 		MenuWalk.NoExceptions();
@@ -75,13 +76,7 @@ public class PauseAndSettingsTests
 		Up(Play.T("Back"));
 		Assert.Equal(new[] { "Settings", "Vibration on", "Sound on", "Music on", "Right-handed", "Back" }, MenuWalk.Texts());
 
-		ScreenText sound = Host.Screen().First(t => t.Text == "Sound on");
-		Host.Touch((0, TouchPhase.Began, sound.X, sound.Y));
-		Host.Touch((0, TouchPhase.Ended, sound.X, sound.Y));
-		Host.Touch((0, TouchPhase.Began, sound.X, sound.Y));   // still turning: ignored
-		Host.Touch((0, TouchPhase.Ended, sound.X, sound.Y));
-		Host.Wait(0.6f);
-		Assert.True(MenuWalk.Shown("Sound off"));
+		Flip("Sound on", "Sound off");
 		Assert.False(Config.sound);
 		Assert.False(GameObject.Find("GameManager/WindSound").GetComponent<AudioSource>().enabled);
 		Assert.True(MusicManager.instance.transform.Find("Source 1").gameObject.activeSelf);
@@ -93,7 +88,13 @@ public class PauseAndSettingsTests
 		Assert.True(bow.Find("BowLeft").gameObject.activeSelf && !bow.Find("Bow").gameObject.activeSelf);
 		Flip("Vibration on", "Vibration off");
 		Assert.False(MenuWalk.Logged("Handheld.Vibrate"));
-		Flip("Vibration off", "Vibration on");
+		ScreenText vibration = Host.Screen().First(t => t.Text == "Vibration off");
+		Host.Touch((0, TouchPhase.Began, vibration.X, vibration.Y));
+		Host.Touch((0, TouchPhase.Ended, vibration.X, vibration.Y));
+		Host.Touch((0, TouchPhase.Began, vibration.X, vibration.Y));   // still turning: ignored
+		Host.Touch((0, TouchPhase.Ended, vibration.X, vibration.Y));
+		Host.Wait(0.6f);
+		Assert.True(MenuWalk.Shown("Vibration on") && Config.vibrate);
 		Assert.True(MenuWalk.Logged("Handheld.Vibrate"));
 
 		Tap(Play.T("Back"));
@@ -182,8 +183,9 @@ public class PauseAndSettingsTests
 		Host.Wait(0.3f);
 		Host.Touch((1, TouchPhase.Ended, 360, 550));
 		Transform arrow = ArcherPlayer.instance.shotArrowControls.transform;
+		Transform board = Standing().transform;
 		GameManager game = Singletons.gameManager;
-		System.Func<object[]> state = () => new object[] { arm.localRotation, arrow.position, BoarAt(), game.opponent.enabled };
+		System.Func<object[]> state = () => new object[] { arm.localRotation, arrow.position, board.position, game.opponent.enabled };
 
 		game.Pause();
 		Host.Frame();   // the clips sample the frame that ran
@@ -219,12 +221,15 @@ public class PauseAndSettingsTests
 		Transform view = TestWorld.Place<MouseLookiPhone>("ArcherViewPoint").transform;
 		TestWorld.Place<MouseLookiPhone>("Camera").transform.parent = view;
 		view.gameObject.AddComponent<LookFromAcceleratorControl>().SetTiltControl(true, true);
-		Vector3 held = new Vector3(0, -0.6f, -0.8f), tilted = new Vector3(0.2f, -0.5f, -0.85f);
+		Vector3 upright = new Vector3(0, -0.8f, -0.6f), flat = new Vector3(0, -0.6f, -0.8f), tilted = new Vector3(0.2f, -0.5f, -0.85f);
 
-		Assert.NotEqual(0, Turn(view, held).pitch);   // the default zero is another hold
-		Config.zeroAngleY = held.y;
-		Config.zeroAngleZ = held.z;
-		Assert.Equal((0f, 0f), Turn(view, held));
+		Assert.NotEqual(0, Turn(view, flat).pitch);   // the default zero is another hold
+		foreach (Vector3 held in new[] { upright, flat })   // up/down read along z, then along y
+		{
+			Config.zeroAngleY = held.y;
+			Config.zeroAngleZ = held.z;
+			Assert.Equal((0f, 0f), Turn(view, held));
+		}
 		var low = Turn(view, tilted);
 		Assert.True(low.yaw > 0.5f && low.pitch < -0.3f, low.ToString());   // right, and down
 		Config.isLowSensitivity = false;
