@@ -163,6 +163,7 @@ public static class Game
 		viewPoint.AddComponent<MouseLookiPhone>();
 		viewPoint.AddComponent<LookFromAcceleratorControl>();
 		viewPoint.AddComponent<ViewControls>();
+		viewPoint.AddComponent<MenuCamera>();   // where menus face; its Camera is off between levels
 		GameObject cameraGO = Obj("Camera", viewPoint.transform);
 		cameraGO.tag = "MainCamera";
 		Camera camera = cameraGO.AddComponent<Camera>();

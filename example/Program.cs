@@ -21,7 +21,7 @@ public static class Program
 		"  key KEY                       a key pressed for one frame (e.g. key Escape)\n" +
 		"  tilt X Y Z                    the device's acceleration\n" +
 		"  wait N                        N seconds of game time\n" +
-		"  screen                        the visible texts and where a tap reaches them\n" +
+		"  screen                        the visible texts and where a tap reaches them, the looping sounds\n" +
 		"  editor on|off                 mouse (editor) controls\n" +
 		"  online on|off                 the network\n" +
 		"  quit\n" +
@@ -140,5 +140,8 @@ public static class Program
 			if (arrow.State != ArrowControls.EState.Loaded)
 				Console.WriteLine("  arrow of " + arrow.owner.name + " " + arrow.State + " at " + arrow.ArrowTop +
 					(arrow.State == ArrowControls.EState.Stuck ? " in " + arrow.transform.parent.name : ""));
+		foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType<AudioSource>())   // what the speakers play on and on
+			if (source.isPlaying && source.loop)
+				Console.WriteLine("  sound \"" + source.clip.name + "\" volume " + source.volume.ToString("0.00", CultureInfo.InvariantCulture));
 	}
 }

@@ -65,6 +65,20 @@ public class SaveTests
 			Assert.DoesNotContain(plain, bytes);
 	}
 
+	// A save that is not encrypted with the game's password is refused as one with a wrong password
+	// is, so a hand-written plain save cannot mark the final three as bought.
+	[Fact]
+	public void APlainOrWronglyEncryptedSaveIsRefusedAndBuysNothing()
+	{
+		foreach (Action<ES2Settings> wrong in new Action<ES2Settings>[] { s => s.encrypt = false, s => s.encryptionPassword = "another" })
+		{
+			TestWorld.Fresh();
+			wrong((ES2Settings)typeof(ConfigurationManager).GetField("settings", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ConfigurationManager.Instance));
+			ConfigurationManager.Instance.areFinalThreePurchased = true;
+			Assert.Throws<InvalidDataException>(() => Reload());
+		}
+	}
+
 	[Fact]
 	public void AnOlderSaveResetsTheReviewStateOnce()
 	{

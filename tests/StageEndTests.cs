@@ -49,12 +49,28 @@ public static class StagePlay
 		Assert.True(Host.TapText(text));
 	}
 
+	// Taps the OK board once its menu has slid in.
+	public static void Ok()
+	{
+		Until(() => Shown("OK"));
+		Host.Wait(1.5f);
+		Assert.True(Host.TapText("OK"));
+	}
+
 	// Once the stage runs, the scorer's hits kill every target (none scores when scorer is null:
 	// the targets escape) until the stage ends; then its menu's Ok board comes up.
 	public static void PlayStage(Func<Archer> scorer)
 	{
 		GameManager game = Singletons.gameManager;
-		Until(() => game.isStageActive);
+		Until(() =>
+		{
+			if (Shown("OK"))   // a first-time tip
+			{
+				Host.Wait(1.5f);
+				Host.TapText("OK");
+			}
+			return game.isStageActive && !game.isPaused;
+		}, 60);
 		Until(() =>
 		{
 			foreach (ArrowTarget target in game.GetTargets().ToArray())
@@ -123,18 +139,29 @@ public class StageEndTests
 		Assert.Equal(7, cm.GetHighScore(Wilbur));
 	}
 
+	// A first start on an empty save that never shows the main menu: the tutorial, then Wilbur's and
+	// Bjorn's stages won one after another (the first-time tips answered on the way).
 	[Fact]
 	public void WonSecondStageShowsTheEndResultAdvancesToTheNextOpponentAndOffersAnUnpaidPlayerTheFinalThree()
 	{
-		StagePlay.Launch(cm =>
+		Game.Start(Path.Combine(Path.GetTempPath(), "archery-tests", Guid.NewGuid().ToString("N")));
+		StagePlay.Tap(StagePlay.T("RightHanded"));
+		StagePlay.Ok();   // the how-to-shoot video
+		foreach (string name in new[] { "Target_Deer_A", "Target_Boar", "Target_Goat" })
 		{
-			cm.SetIsUnlocked(Wilbur, Two, true);
-			cm.SetIsUnlocked(Bjorn, One, true);
-			cm.SetIsBeaten(Bjorn, One, true);
-			cm.SetIsUnlocked(Bjorn, Two, true);
-		});
-		StagePlay.Tap(StagePlay.T("Continue"));
-		StagePlay.Tap(StagePlay.T("BjornTheMighty"));
+			StagePlay.Ok();
+			StagePlay.Until(() => !Singletons.gameManager.isPaused && !Singletons.guiManager.areControlsFrozen);
+			ArrowTarget target = UnityEngine.Object.FindObjectsOfType<ArrowTarget>().First(t => t.name == name);
+			target.OnDirectArrowHit(new RaycastHit { point = target.transform.position }, 1000, Vector3.forward, ArcherPlayer.instance, out int _);
+			Host.Wait(1.2f);
+			ArcherPlayer.instance.OnArrowCameraReturned();
+		}
+		StagePlay.Ok();
+		for (int stage = 0; stage < 3; stage++)
+		{
+			StagePlay.PlayStage(StagePlay.Player);
+			StagePlay.Tap("OK");
+		}
 		StagePlay.PlayStage(StagePlay.Player);
 		int score = ArcherPlayer.instance.stageScore;
 		Assert.True(StagePlay.Shown(string.Format(StagePlay.T("YourAreVictorious"), score, 0)));
@@ -143,9 +170,10 @@ public class StageEndTests
 
 		int ads = Advertisement.ShowCount;
 		StagePlay.Tap("OK");
-		StagePlay.Until(() => UnityEngine.Object.FindObjectOfType<IAPMenu>() != null);
+		StagePlay.Until(() => StagePlay.Shown(string.Format(StagePlay.T("Price:"), "")));
 		Assert.Equal(ads, Advertisement.ShowCount);
 		Assert.Null(GameObject.Find("ManagerObjects/Menus/LoadingMenuPortrait"));
+		StagePlay.NoExceptions();
 	}
 
 	[Fact]

@@ -111,6 +111,8 @@ public static class ES2
 		byte[] data = File.ReadAllBytes(file);
 		salt = null;
 		byte[] text = data;
+		if (!StartsWithMagic(data) && settings.encrypt)   // not encrypted with the password
+			throw new InvalidDataException("ES2: cannot decrypt '" + file + "' (wrong password or damaged file).");
 		if (StartsWithMagic(data))
 		{
 			int headerSize = Magic.Length + SaltSize + IvSize;
