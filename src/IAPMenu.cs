@@ -77,7 +77,6 @@ public class IAPMenu : Menu
 		
 		text += "\n" + string.Format(TranslationManager.Instance.GetText("Price:"), price);
 		
-		AddStaticMenuBoard(Menu.IconType.None, title, Menu.Size.Small);
 		var body = AddStaticMenuBoard(Menu.IconType.None, null, Menu.Size.Medium);
 		body.SetText(text, TextAlignment.Left);
 		AddCommandMenuBoard(Menu.IconType.Ok, Menu.Command.Buy);

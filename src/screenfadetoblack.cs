@@ -53,7 +53,7 @@ public class ScreenFader : MonoBehaviour
 		Go.killAllTweensWithTarget(this);
 		Go.to(this, duration, new GoTweenConfig().
 			floatProp("alpha", 1).
-			onComplete(t => { if (onComplete != null) onComplete(); }));
+			onComplete(t => onComplete()));
 	}
 
 	public void SetToDark()

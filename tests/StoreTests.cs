@@ -78,7 +78,6 @@ public class BuyFinalThreeTests
 		Walk.Tap("Continue");
 		Walk.Tap("Unlock 3 more");
 		Assert.Equal("Unlock the last three\nopponents and finish\nthe contest.\nThis also removes ads.\nPrice: $1.99", Walk.Find("Price:"));
-		Assert.Contains(Host.Screen(), t => t.Text == "The last three");
 		Walk.Tap("Buy");
 		Walk.Find("Contacting store...", 0);
 		Walk.Find("The store could not");
