@@ -21,13 +21,6 @@ public readonly struct ScreenText
 		Y = y;
 	}
 
-	public void Deconstruct(out string text, out float x, out float y)
-	{
-		text = Text;
-		x = X;
-		y = Y;
-	}
-
 	public override string ToString() => "\"" + Text.Replace("\n", "\\n") + "\" at " + Mathf.RoundToInt(X) + " " + Mathf.RoundToInt(Y);
 }
 

@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-    public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+    public enum WrapMode { Once, Loop }
 
     public class Animation : Behaviour, IEnumerable
     {
@@ -24,7 +24,7 @@ namespace UnityEngine
         // Plays the default clip by itself once the object is awake (off unless a layout or scene turns it on).
         public bool playAutomatically;
         bool autoPlayed;
-        [SerializeField] WrapMode mode = WrapMode.Default;
+        [SerializeField] WrapMode mode = WrapMode.Once;
 
         List<AnimationState> States => table.GetValue(this, a => a.clipNames.Select((n, i) => new AnimationState(
             n, i < a.clipLengths.Length ? a.clipLengths[i] : 1f, a.mode)).ToList());
@@ -69,7 +69,6 @@ namespace UnityEngine
             float n = s.normalizedTime;
             if (!s.enabled) return;
             if (s.wrapMode == WrapMode.Loop) n -= Mathf.Floor(n);
-            else if (s.wrapMode == WrapMode.PingPong) n = Mathf.PingPong(n, 1);
             float f = Mathf.Clamp01(n) * (clipPositions.Length - 1);
             int i = Mathf.Min((int)f, clipPositions.Length - 2);
             transform.localPosition = clipPositions.Length == 1 ? clipPositions[0] : Vector3.Lerp(clipPositions[i], clipPositions[i + 1], f - i);
@@ -90,9 +89,8 @@ namespace UnityEngine
         public string name => stateName;
         public float length { get; }
         public WrapMode wrapMode { get; set; }
-        public float weight { get; set; } = 1f;
 
-        bool Repeats => wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong || wrapMode == WrapMode.ClampForever;
+        bool Repeats => wrapMode == WrapMode.Loop;
 
         // Time runs lazily from Time.time while enabled; a clip that plays once stops at its end and rewinds.
         public float time
@@ -128,17 +126,9 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         public float lookAtWeight { get; private set; }
-        public float lookAtBodyWeight { get; private set; }
-        public float lookAtHeadWeight { get; private set; } = 1f;
-        public float lookAtEyesWeight { get; private set; }
-        public float lookAtClampWeight { get; private set; } = 0.5f;
         public Vector3 lookAtPosition { get; private set; }
 
-        public void SetLookAtWeight(float weight, float bodyWeight = 0f, float headWeight = 1f, float eyesWeight = 0f, float clampWeight = 0.5f)
-        {
-            lookAtWeight = weight; lookAtBodyWeight = bodyWeight; lookAtHeadWeight = headWeight;
-            lookAtEyesWeight = eyesWeight; lookAtClampWeight = clampWeight;
-        }
+        public void SetLookAtWeight(float weight, float bodyWeight = 0f, float headWeight = 1f) => lookAtWeight = weight;
 
         public void SetLookAtPosition(Vector3 lookAtPosition) => this.lookAtPosition = lookAtPosition;
     }

@@ -1,12 +1,10 @@
-// Part of the stand-in for Unity's engine: particle systems and emitters (they keep their playing
-// state; no particles are made), Handheld vibration (logged) and SystemInfo.
+// Part of the stand-in for Unity's engine: particle systems and emitters (no particles are made; a
+// system keeps only whether its emission is on), Handheld vibration (logged) and SystemInfo.
 namespace UnityEngine
 {
     public class ParticleSystem : Component
     {
         bool emissionEnabled = true;
-        public bool isPlaying { get; private set; }
-        public float time { get; private set; }
 
         public struct EmissionModule
         {
@@ -16,36 +14,14 @@ namespace UnityEngine
 
         public EmissionModule emission => new EmissionModule { system = this };
 
-        ParticleSystem[] Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>() : new[] { this };
-
-        public void Play(bool withChildren = true)
-        {
-            foreach (ParticleSystem s in Systems(withChildren)) s.isPlaying = true;
-        }
-
-        public void Stop(bool withChildren = true)
-        {
-            foreach (ParticleSystem s in Systems(withChildren)) s.isPlaying = false;
-        }
-
-        // Fast-forwards by t seconds (from 0 when restart) and leaves the system paused.
-        public void Simulate(float t, bool withChildren = true, bool restart = true)
-        {
-            foreach (ParticleSystem s in Systems(withChildren))
-            {
-                s.time = (restart ? 0 : s.time) + t;
-                s.isPlaying = false;
-            }
-        }
+        public void Play() { }
+        public void Simulate(float t, bool withChildren = true, bool restart = true) { }
     }
 
     public class ParticleEmitter : Component
     {
-        public bool emit = true;
-        public int particleCount { get; private set; }
-
-        public void ClearParticles() => particleCount = 0;
-        public void Emit() => particleCount++;
+        public void ClearParticles() { }
+        public void Emit() { }
     }
 
     public static class Handheld

@@ -2,27 +2,21 @@
 // ConfigurableJoint) and their settings structs. They only hold their settings.
 namespace UnityEngine
 {
-    public enum ConfigurableJointMotion { Locked, Limited, Free }
+    public enum ConfigurableJointMotion { Free }
 
     public struct JointSpring
     {
-        public float spring, damper, targetPosition;
+        public float spring, damper;
     }
 
     public struct JointLimits
     {
-        public float min, max, bounciness;
+        public float min, max;
     }
 
-    public struct SoftJointLimit
-    {
-        public float limit, bounciness;
-    }
+    public struct SoftJointLimit { }
 
-    public struct JointDrive
-    {
-        public float positionSpring, positionDamper, maximumForce;
-    }
+    public struct JointDrive { }
 
     [RequireComponent(typeof(Rigidbody))]
     public class Joint : Component

@@ -63,18 +63,11 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh;
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 
     public class LineRenderer : Renderer
     {
         Vector3[] positions = new Vector3[2];
-
-        public int positionCount
-        {
-            get => positions.Length;
-            set { var p = new Vector3[Math.Max(0, value)]; Array.Copy(positions, p, Math.Min(p.Length, positions.Length)); positions = p; }
-        }
 
         // Positions past the end grow the line instead of failing; the array is replaced, never
         // changed in place, so a copied component keeps its own line.
@@ -89,7 +82,7 @@ namespace UnityEngine
         public Vector3 GetPosition(int index) => positions[index];
     }
 
-    public enum TextAlignment { Left, Center, Right }
+    public enum TextAlignment { Left, Center }
 
     public class TextMesh : Component
     {
@@ -100,9 +93,9 @@ namespace UnityEngine
 
     public class GUIElement : Behaviour
     {
-        public virtual Rect GetScreenRect(Camera camera = null) => new Rect(0, 0, 0, 0);
+        public virtual Rect GetScreenRect() => new Rect(0, 0, 0, 0);
 
-        public bool HitTest(Vector3 screenPosition, Camera camera = null) => GetScreenRect(camera).Contains(screenPosition);
+        public bool HitTest(Vector3 screenPosition) => GetScreenRect().Contains(screenPosition);
     }
 
     public class GUIText : GUIElement
@@ -116,9 +109,9 @@ namespace UnityEngine
 
         // The upper-left corner sits at the transform's x, y as a point of the screen (0..1) plus
         // pixelOffset; the size is estimated from the characters and the font size (16 px when 0).
-        public override Rect GetScreenRect(Camera camera = null)
+        public override Rect GetScreenRect()
         {
-            float w = camera != null ? camera.pixelWidth : Screen.width, h = camera != null ? camera.pixelHeight : Screen.height;
+            float w = Screen.width, h = Screen.height;
             float size = fontSize > 0 ? fontSize : 16;
             string[] lines = (text ?? "").Replace("\t", "    ").Split('\n');
             float width = lines.Max(l => l.Length) * size * 0.6f, height = lines.Length * size * 1.15f;

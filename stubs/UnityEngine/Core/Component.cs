@@ -19,16 +19,11 @@ namespace UnityEngine
         public bool CompareTag(string tag) => go.CompareTag(tag);
 
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>(false);
-        public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
         public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>(false);
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
 
         public void SendMessage(string methodName) => go.SendMessage(methodName);
-        public void SendMessage(string methodName, object value) => go.SendMessage(methodName, value);
     }
 
     public class Behaviour : Component
@@ -45,8 +40,6 @@ namespace UnityEngine
                 if (go != null) Engine.RefreshObject(go);
             }
         }
-
-        public bool isActiveAndEnabled => enabledField && go != null && go.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -62,7 +55,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = this, root = routine };
+            var c = new Coroutine { owner = this };
             c.stack.Push(routine);
             running.Add(c);
             Engine.coroutines.Add(c);
@@ -70,28 +63,10 @@ namespace UnityEngine
             return c;
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine.owner == this) routine.Finish();
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in running.ToArray()) if (c.root == routine) c.Finish();
-        }
-
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine c in running.ToArray()) c.Finish();
-        }
-
         public void Invoke(string methodName, float time) =>
             Engine.invokes.Add(new Engine.Invocation { target = this, method = methodName, due = Engine.time + time, seq = Engine.seq++ });
 
         public void CancelInvoke() => Engine.invokes.RemoveAll(i => i.target == (object)this);
-        public void CancelInvoke(string methodName) => Engine.invokes.RemoveAll(i => i.target == (object)this && i.method == methodName);
-        public bool IsInvoking() => Engine.invokes.Any(i => i.target == (object)this);
-        public bool IsInvoking(string methodName) => Engine.invokes.Any(i => i.target == (object)this && i.method == methodName);
 
         public static void print(object message) => Debug.Log(message);
     }
@@ -107,7 +82,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
     }
 
     // A running coroutine: a stack of iterators (a yielded IEnumerator runs inside its caller) and
@@ -115,7 +89,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitFor;
         internal int yieldFrame;

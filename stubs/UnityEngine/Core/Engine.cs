@@ -6,10 +6,10 @@
 //
 // Frame order in Step(): scenes loaded asynchronously are built; Start for behaviours that have not
 // started; fixed steps (FixedUpdate, then Physics.ProcessTriggers) for the scaled time accumulated;
-// Update; callbacks from After(); invokes due; coroutines resumed; the animation pass (the Animations'
+// Update; invokes due; coroutines resumed; the animation pass (the Animations'
 // clip positions, then OnAnimatorIK to the behaviours on objects with an enabled Animator); LateUpdate; OnGUI; pending
 // destroys; then time advances by a fixed frame step of 0.02 s (times Time.timeScale) and the input
-// of this frame becomes the previous frame's (GetKeyDown and the like compare the two). Input stays
+// of this frame becomes the previous frame's (GetMouseButtonDown and GetMouseButtonUp compare the two). Input stays
 // as the host set it until the host changes it.
 using System;
 using System.Collections;
@@ -28,7 +28,6 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<Invocation> invokes = new List<Invocation>();
-        static readonly List<Invocation> afters = new List<Invocation>();
         static readonly List<(Object obj, double due)> destroys = new List<(Object, double)>();
         static List<GameObject> pendingObjects = new List<GameObject>();
         internal static int buildDepth, prefabDepth;
@@ -48,7 +47,6 @@ namespace UnityEngine
         {
             public MonoBehaviour target;
             public string method;
-            public Action action;
             public double due;
             public long seq;
         }
@@ -81,7 +79,7 @@ namespace UnityEngine
         {
             foreach (GameObject go in objects.ToArray()) MarkDestroyed(go);
             ResourceLoader.Clear();
-            objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); afters.Clear();
+            objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear();
             destroys.Clear(); pendingObjects.Clear(); scenes.Clear(); sceneLoads.Clear(); loadedScenes.Clear();
             buildDepth = prefabDepth = 0;
             buildScene = null; activeScene = "";
@@ -178,7 +176,6 @@ namespace UnityEngine
                 finally { inFixed = false; }
             }
             SendToAll("Update");
-            RunDue(afters);
             RunDue(invokes);
             foreach (Coroutine c in coroutines.ToArray())
                 if (!c.done && Ready(c)) Advance(c);
@@ -210,14 +207,6 @@ namespace UnityEngine
             for (int i = 0; i < frames; i++) Step();
         }
 
-        // Calls action once that much game (scaled) time has passed, in the Update phase.
-        public static void After(float seconds, Action action) =>
-            afters.Add(new Invocation { action = action, due = time + seconds, seq = seq++ });
-
-        // World objects (not prefabs), in creation order, active or not.
-        public static GameObject[] AllObjects => objects.Where(g => !g.destroyed).ToArray();
-        public static GameObject[] AllRootObjects => objects.Where(g => !g.destroyed && g.transform.parentT == null).ToArray();
-
         // Input of the current frame.
         public static void SetTouches(params Touch[] touches) => Input.touchesNow = (Touch[])(touches ?? new Touch[0]).Clone();
 
@@ -233,7 +222,6 @@ namespace UnityEngine
         }
 
         public static void SetAcceleration(Vector3 acceleration) => Input.accel = acceleration;
-        public static void SetAxis(string name, float value) => Input.axes[name] = value;
 
         // ---- the world's inner workings, for the other parts of the stand-in ----
 
@@ -302,12 +290,7 @@ namespace UnityEngine
             foreach (Invocation i in due)
             {
                 if (!list.Remove(i)) continue;   // cancelled meanwhile
-                if (i.action != null)
-                {
-                    try { i.action(); }
-                    catch (Exception e) { Debug.LogException(e); }
-                }
-                else if (!i.target.destroyed)
+                if (!i.target.destroyed)
                 {
                     if (FindMethod(i.target.GetType(), i.method, false) == null)
                         Debug.LogError("Trying to Invoke method: " + i.target.GetType().Name + "." + i.method + " couldn't be called.");

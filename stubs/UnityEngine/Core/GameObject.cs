@@ -17,16 +17,13 @@ namespace UnityEngine
         internal string scene;
         readonly Transform transformField;
 
-        public GameObject() : this("New Game Object") { }
-
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
             transformField = new Transform();
             transformField.go = this;
             this.components.Add(transformField);
             Engine.Register(this);
-            foreach (Type t in components) AddComponent(t);
         }
 
         public Transform transform => transformField;
@@ -86,9 +83,6 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-        public Component[] GetComponents(Type type) => components.Where(type.IsInstanceOfType).ToArray();
-
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -96,9 +90,6 @@ namespace UnityEngine
             foreach (T t in InChildren<T>(includeInactive)) return t;
             return default;
         }
-
-        public Component GetComponentInChildren(Type type) =>
-            InChildren<Component>(false).FirstOrDefault(type.IsInstanceOfType);
 
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => InChildren<T>(includeInactive).ToArray();

@@ -9,11 +9,8 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime => Engine.inFixed ? Engine.fixedDeltaTime : Engine.frameDelta;
-        public static float unscaledDeltaTime => Engine.FrameStep;
-        public static float fixedDeltaTime { get => Engine.fixedDeltaTime; set => Engine.fixedDeltaTime = value; }
         public static float time => (float)Engine.time;
         public static float unscaledTime => (float)Engine.unscaledTime;
-        public static float realtimeSinceStartup => (float)Engine.unscaledTime;
         public static float timeSinceLevelLoad => (float)Engine.levelTime;
         public static int frameCount => Engine.frameCount;
         public static float timeScale { get => Engine.timeScale; set => Engine.timeScale = Math.Max(0f, value); }
@@ -31,28 +28,18 @@ namespace UnityEngine
         public TouchPhase phase { get; set; }
     }
 
-    public enum KeyCode
-    {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
-        RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306, RightAlt = 307, LeftAlt = 308,
-        Menu = 319, Mouse0 = 323, Mouse1 = 324, Mouse2 = 325,
-    }
+    public enum KeyCode { A, D, S, W, Escape, LeftShift }
 
     public static class Input
     {
         internal static Touch[] touchesNow = new Touch[0];
         internal static readonly bool[] mouseNow = new bool[3], mousePrev = new bool[3];
-        internal static HashSet<KeyCode> keysNow = new HashSet<KeyCode>(), keysPrev = new HashSet<KeyCode>();
+        internal static HashSet<KeyCode> keysNow = new HashSet<KeyCode>();
         internal static Vector3 mousePos, accel;
-        internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition => mousePos;
         public static Vector3 acceleration => accel;
         public static int touchCount => touchesNow.Length;
-        public static Touch[] touches => (Touch[])touchesNow.Clone();
 
         public static Touch GetTouch(int index)
         {
@@ -60,11 +47,10 @@ namespace UnityEngine
             return touchesNow[index];
         }
 
-        public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
+        // No axis is set up: every axis reads 0.
+        public static float GetAxis(string axisName) => 0f;
 
-        public static bool GetKey(KeyCode key) => Mouse(key, out int b) ? mouseNow[b] : keysNow.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => Mouse(key, out int b) ? GetMouseButtonDown(b) : keysNow.Contains(key) && !keysPrev.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => Mouse(key, out int b) ? GetMouseButtonUp(b) : !keysNow.Contains(key) && keysPrev.Contains(key);
+        public static bool GetKey(KeyCode key) => keysNow.Contains(key);
 
         public static bool GetMouseButton(int button) => Button(button) && mouseNow[button];
         public static bool GetMouseButtonDown(int button) => Button(button) && mouseNow[button] && !mousePrev[button];
@@ -72,24 +58,14 @@ namespace UnityEngine
 
         static bool Button(int b) => b >= 0 && b < 3;
 
-        static bool Mouse(KeyCode key, out int button)
-        {
-            button = key - KeyCode.Mouse0;
-            return key >= KeyCode.Mouse0 && key <= KeyCode.Mouse2;
-        }
-
-        internal static void EndFrame()
-        {
-            keysPrev = new HashSet<KeyCode>(keysNow);
-            Array.Copy(mouseNow, mousePrev, 3);
-        }
+        internal static void EndFrame() => Array.Copy(mouseNow, mousePrev, 3);
 
         internal static void Clear()
         {
             touchesNow = new Touch[0];
             Array.Clear(mouseNow, 0, 3);
             Array.Clear(mousePrev, 0, 3);
-            keysNow.Clear(); keysPrev.Clear(); axes.Clear();
+            keysNow.Clear();
             mousePos = accel = Vector3.zero;
         }
     }
@@ -100,21 +76,11 @@ namespace UnityEngine
         public static int height => Engine.ScreenHeight;
     }
 
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-        LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17,
-    }
+    public enum RuntimePlatform { IPhonePlayer, Android, LinuxEditor }
 
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
-    public enum SystemLanguage
-    {
-        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
-        Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean,
-        Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian,
-        Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown,
-    }
+    public enum SystemLanguage { English, German, French, Japanese }
 
     public static class Application
     {
@@ -146,17 +112,10 @@ namespace UnityEngine
         static string Text(object message) => message == null ? "Null" : message.ToString();
 
         public static void Log(object message) => Engine.Log("Log", Text(message));
-        public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => Engine.Log("Warning", Text(message));
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Engine.Log("Error", Text(message));
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => Engine.Log("Exception", exception.ToString());
-        public static void LogException(Exception exception, Object context) => LogException(exception);
 
         public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
     }
 }
