@@ -1,6 +1,6 @@
 // Easy Save 2: a small working replacement. Values are kept by "file?tag=name" in a JSON file of
-// tags (a relative file lives under Application.persistentDataPath); with settings.encrypt the whole
-// file is AES-encrypted with a key derived (PBKDF2, random salt kept in the file) from the password.
+// tags; with settings.encrypt the whole file is AES-encrypted with a key derived (PBKDF2, random
+// salt kept in the file) from the password, and a file without that encryption is refused.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,6 +26,7 @@ public static class ES2
 	private const int SaltSize = 16;
 	private const int IvSize = 16;
 	private const int Iterations = 20000;
+	// The game saves every value on each change; deriving the key for each would take about a second.
 	private static readonly Dictionary<string, byte[]> keyCache = new Dictionary<string, byte[]>();
 	private static readonly JsonSerializerOptions jsonOptions = new JsonSerializerOptions
 	{
@@ -35,15 +36,11 @@ public static class ES2
 
 	public static bool Exists(string path, ES2Settings settings)
 	{
-		ParsePath(path, out string file, out string tag);
-		if (!File.Exists(file)) return false;
-		if (tag == null) return true;
-		return Read(file, settings ?? new ES2Settings(), out _).ContainsKey(tag);
+		return File.Exists(path);
 	}
 
 	public static void Save<T>(T value, string path, ES2Settings settings)
 	{
-		settings = settings ?? new ES2Settings();
 		ParsePath(path, out string file, out string tag);
 		byte[] salt = null;
 		JsonObject root;
@@ -57,14 +54,8 @@ public static class ES2
 		Write(file, root, settings, salt);
 	}
 
-	public static void Save<TKey, TValue>(Dictionary<TKey, TValue> value, string path, ES2Settings settings)
-	{
-		Save<Dictionary<TKey, TValue>>(value, path, settings);
-	}
-
 	public static T Load<T>(string path, ES2Settings settings)
 	{
-		settings = settings ?? new ES2Settings();
 		ParsePath(path, out string file, out string tag);
 		if (!File.Exists(file)) throw new FileNotFoundException("ES2: cannot load '" + path + "': the file does not exist.", file);
 		JsonObject root = Read(file, settings, out _);
@@ -93,17 +84,9 @@ public static class ES2
 	private static void ParsePath(string path, out string file, out string tag)
 	{
 		if (string.IsNullOrEmpty(path)) throw new ArgumentException("ES2: empty path");
-		tag = null;
-		int q = path.IndexOf('?');
+		int q = path.IndexOf("?tag=", StringComparison.Ordinal);
 		file = q < 0 ? path : path.Substring(0, q);
-		if (q >= 0)
-		{
-			foreach (string part in path.Substring(q + 1).Split('&'))
-			{
-				if (part.StartsWith("tag=", StringComparison.Ordinal)) tag = part.Substring(4);
-			}
-		}
-		if (!Path.IsPathRooted(file)) file = Path.Combine(UnityEngine.Application.persistentDataPath, file);
+		tag = q < 0 ? null : path.Substring(q + 5);
 	}
 
 	private static JsonObject Read(string file, ES2Settings settings, out byte[] salt)
@@ -168,9 +151,7 @@ public static class ES2
 		}
 		string dir = Path.GetDirectoryName(Path.GetFullPath(file));
 		if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
-		string temp = file + ".tmp";
-		File.WriteAllBytes(temp, data);
-		File.Move(temp, file, true);
+		File.WriteAllBytes(file, data);
 	}
 
 	private static byte[] ExistingSalt(string file)
@@ -199,14 +180,11 @@ public static class ES2
 	private static byte[] DeriveKey(string password, byte[] salt)
 	{
 		string cacheKey = password + "\n" + Convert.ToBase64String(salt);
-		lock (keyCache)
+		if (!keyCache.TryGetValue(cacheKey, out byte[] key))
 		{
-			if (!keyCache.TryGetValue(cacheKey, out byte[] key))
-			{
-				key = Rfc2898DeriveBytes.Pbkdf2(password, salt, Iterations, HashAlgorithmName.SHA256, 32);
-				keyCache[cacheKey] = key;
-			}
-			return key;
+			key = Rfc2898DeriveBytes.Pbkdf2(password, salt, Iterations, HashAlgorithmName.SHA256, 32);
+			keyCache[cacheKey] = key;
 		}
+		return key;
 	}
 }

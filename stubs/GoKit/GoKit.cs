@@ -33,8 +33,6 @@ public static class Go
 
 	public static GoTween to(object target, float duration, GoTweenConfig config)
 	{
-		if (target == null) throw new ArgumentNullException("target");
-		if (config == null) throw new ArgumentNullException("config");
 		EnsureRunner();
 		foreach (GoTweenProperty p in config.properties) p.Validate(target);
 		GoTween tween = new GoTween(target, duration, config);
@@ -166,51 +164,51 @@ public class GoTweenConfig
 	internal GoEaseType easeType = GoEaseType.Linear;
 	internal Action<AbstractGoTween> onCompleteHandler;
 
-	public GoTweenConfig position(Vector3 endValue, bool isRelative = false)
+	public GoTweenConfig position(Vector3 endValue)
 	{
-		properties.Add(new GoVectorProperty(GoVectorProperty.Kind.Position, endValue, isRelative));
+		properties.Add(new GoVectorProperty(GoVectorProperty.Kind.Position, endValue));
 		return this;
 	}
 
 	public GoTweenConfig localPosition(Vector3 endValue, bool isRelative = false)
 	{
-		properties.Add(new GoVectorProperty(GoVectorProperty.Kind.LocalPosition, endValue, isRelative));
+		properties.Add(new GoVectorProperty(GoVectorProperty.Kind.LocalPosition, endValue));
 		return this;
 	}
 
-	public GoTweenConfig scale(float endValue, bool isRelative = false)
+	public GoTweenConfig scale(float endValue)
 	{
-		properties.Add(new GoVectorProperty(GoVectorProperty.Kind.LocalScale, Vector3.one * endValue, isRelative));
+		properties.Add(new GoVectorProperty(GoVectorProperty.Kind.LocalScale, Vector3.one * endValue));
 		return this;
 	}
 
-	public GoTweenConfig rotation(Quaternion endValue, bool isRelative = false)
+	public GoTweenConfig rotation(Quaternion endValue)
 	{
-		properties.Add(new GoQuaternionProperty(false, endValue, isRelative));
+		properties.Add(new GoQuaternionProperty(false, endValue));
 		return this;
 	}
 
 	public GoTweenConfig localRotation(Quaternion endValue, bool isRelative = false)
 	{
-		properties.Add(new GoQuaternionProperty(true, endValue, isRelative));
+		properties.Add(new GoQuaternionProperty(true, endValue));
 		return this;
 	}
 
 	public GoTweenConfig localRotation(Vector3 endValue, bool isRelative = false)
 	{
-		properties.Add(new GoVectorProperty(GoVectorProperty.Kind.LocalEulerAngles, endValue, isRelative));
+		properties.Add(new GoVectorProperty(GoVectorProperty.Kind.LocalEulerAngles, endValue));
 		return this;
 	}
 
-	public GoTweenConfig materialColor(Color endValue, GoMaterialColorType colorType = GoMaterialColorType.Color, bool isRelative = false)
+	public GoTweenConfig materialColor(Color endValue, GoMaterialColorType colorType)
 	{
-		properties.Add(new GoColorProperty(endValue, isRelative));
+		properties.Add(new GoColorProperty(endValue));
 		return this;
 	}
 
 	public GoTweenConfig floatProp(string propertyName, float endValue, bool isRelative = false)
 	{
-		properties.Add(new GoFloatProperty(propertyName, endValue, isRelative));
+		properties.Add(new GoFloatProperty(propertyName, endValue));
 		return this;
 	}
 
@@ -235,10 +233,6 @@ public class GoTweenConfig
 
 internal abstract class GoTweenProperty
 {
-	protected readonly bool isRelative;
-
-	protected GoTweenProperty(bool isRelative) { this.isRelative = isRelative; }
-
 	internal abstract void Validate(object target);
 	internal abstract void Begin(object target);
 	internal abstract void Set(object target, float eased);
@@ -262,23 +256,18 @@ internal class GoVectorProperty : GoTweenProperty
 	internal enum Kind { Position, LocalPosition, LocalScale, LocalEulerAngles }
 
 	private readonly Kind kind;
-	private readonly Vector3 value;
+	private readonly Vector3 end;
 	private Vector3 start;
-	private Vector3 end;
 
-	internal GoVectorProperty(Kind kind, Vector3 value, bool isRelative) : base(isRelative)
+	internal GoVectorProperty(Kind kind, Vector3 end)
 	{
 		this.kind = kind;
-		this.value = value;
+		this.end = end;
 	}
 
 	internal override void Validate(object target) { TransformOf(target); }
 
-	internal override void Begin(object target)
-	{
-		start = Get(TransformOf(target));
-		end = isRelative ? start + value : value;
-	}
+	internal override void Begin(object target) { start = Get(TransformOf(target)); }
 
 	internal override void Set(object target, float eased) { Put(TransformOf(target), Lerp(start, end, eased)); }
 
@@ -310,14 +299,13 @@ internal class GoVectorProperty : GoTweenProperty
 internal class GoQuaternionProperty : GoTweenProperty
 {
 	private readonly bool local;
-	private readonly Quaternion value;
+	private readonly Quaternion end;
 	private Quaternion start;
-	private Quaternion end;
 
-	internal GoQuaternionProperty(bool local, Quaternion value, bool isRelative) : base(isRelative)
+	internal GoQuaternionProperty(bool local, Quaternion end)
 	{
 		this.local = local;
-		this.value = value;
+		this.end = end;
 	}
 
 	internal override void Validate(object target) { TransformOf(target); }
@@ -326,7 +314,6 @@ internal class GoQuaternionProperty : GoTweenProperty
 	{
 		Transform t = TransformOf(target);
 		start = local ? t.localRotation : t.rotation;
-		end = isRelative ? start * value : value;
 	}
 
 	internal override void Set(object target, float eased) { Put(TransformOf(target), Quaternion.Slerp(start, end, eased)); }
@@ -342,12 +329,11 @@ internal class GoQuaternionProperty : GoTweenProperty
 
 internal class GoColorProperty : GoTweenProperty
 {
-	private readonly Color value;
+	private readonly Color end;
 	private Material material;
 	private Color start;
-	private Color end;
 
-	internal GoColorProperty(Color value, bool isRelative) : base(isRelative) { this.value = value; }
+	internal GoColorProperty(Color end) { this.end = end; }
 
 	internal override void Validate(object target)
 	{
@@ -359,7 +345,6 @@ internal class GoColorProperty : GoTweenProperty
 	{
 		material = MaterialOf(target);
 		start = material.color;
-		end = isRelative ? new Color(start.r + value.r, start.g + value.g, start.b + value.b, start.a + value.a) : value;
 	}
 
 	internal override void Set(object target, float eased)
@@ -391,16 +376,15 @@ internal class GoColorProperty : GoTweenProperty
 internal class GoFloatProperty : GoTweenProperty
 {
 	private readonly string propertyName;
-	private readonly float value;
+	private readonly float end;
 	private PropertyInfo property;
 	private FieldInfo field;
 	private float start;
-	private float end;
 
-	internal GoFloatProperty(string propertyName, float value, bool isRelative) : base(isRelative)
+	internal GoFloatProperty(string propertyName, float end)
 	{
 		this.propertyName = propertyName;
-		this.value = value;
+		this.end = end;
 	}
 
 	internal override void Validate(object target) { Find(target.GetType()); }
@@ -409,7 +393,6 @@ internal class GoFloatProperty : GoTweenProperty
 	{
 		Find(target.GetType());
 		start = property != null ? (float)property.GetValue(target) : (float)field.GetValue(target);
-		end = isRelative ? start + value : value;
 	}
 
 	internal override void Set(object target, float eased) { Put(target, Lerp(start, end, eased)); }

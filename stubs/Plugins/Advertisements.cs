@@ -12,7 +12,7 @@ namespace UnityEngine.Advertisements
 
 		public static bool isInitialized { get; private set; }
 
-		public static void Initialize(string gameId, bool testMode = false)
+		public static void Initialize(string gameId, bool testMode)
 		{
 			isInitialized = true;
 			Debug.Log("Advertisement: Initialize(" + gameId + ", testMode " + testMode + ")");

@@ -1,32 +1,22 @@
-// Unity IAP (UnityEngine.Purchasing): a stand-in for the billing service. It answers unpaid: it
-// initialises with the products it was given (neutral title, price "$1.99") and every purchase fails
-// with PaymentDeclined. Callbacks come a few frames later from a hidden runner. As the real service,
-// an initialisation made offline does not fail: it keeps trying in the background (every 30 s here)
-// until the device is online; a listener's new Initialize replaces its pending one. Nothing here can
-// make it pay: only test code may build a PurchaseEventArgs and hand it to a listener itself.
+// Unity IAP (UnityEngine.Purchasing): a stand-in for the billing service that takes no payments.
+// Initialize answers the game's StoreManager a few frames later with the products it was given
+// (neutral title, price "$1.99"); offline it gives no answer, as the game's IAPProcess expects (it
+// initialises again once online). Every purchase is logged ("InitiatePurchase") and answered with
+// PaymentDeclined; RestoreTransactions answers false. Nothing here can make it pay: only test code
+// may build a PurchaseEventArgs and hand it to the StoreManager itself.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 
 namespace UnityEngine.Purchasing
 {
-	public enum ProductType { Consumable, NonConsumable, Subscription }
+	public enum ProductType { NonConsumable }
 
-	public enum PurchaseProcessingResult { Complete, Pending }
+	public enum PurchaseProcessingResult { Complete }
 
-	public enum PurchaseFailureReason
-	{
-		PurchasingUnavailable,
-		ExistingPurchasePending,
-		ProductUnavailable,
-		SignatureInvalid,
-		UserCancelled,
-		PaymentDeclined,
-		DuplicateTransaction,
-		Unknown,
-	}
+	public enum PurchaseFailureReason { UserCancelled, PaymentDeclined }
 
-	public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+	public enum InitializationFailureReason { PurchasingUnavailable }
 
 	public interface IStoreListener
 	{
@@ -65,11 +55,9 @@ namespace UnityEngine.Purchasing
 		public ProductDefinition(string id, ProductType type)
 		{
 			this.id = id;
-			this.type = type;
 		}
 
 		public string id { get; }
-		public ProductType type { get; }
 	}
 
 	public class ProductMetadata
@@ -86,16 +74,15 @@ namespace UnityEngine.Purchasing
 
 	public class Product
 	{
-		public Product(ProductDefinition definition, ProductMetadata metadata, bool availableToPurchase = true)
+		public Product(ProductDefinition definition, ProductMetadata metadata)
 		{
 			this.definition = definition;
 			this.metadata = metadata;
-			this.availableToPurchase = availableToPurchase;
 		}
 
 		public ProductDefinition definition { get; }
 		public ProductMetadata metadata { get; }
-		public bool availableToPurchase { get; }
+		public bool availableToPurchase { get { return true; } }
 	}
 
 	public class ProductCollection
@@ -103,8 +90,6 @@ namespace UnityEngine.Purchasing
 		private readonly Product[] products;
 
 		internal ProductCollection(Product[] products) { this.products = products; }
-
-		public Product[] all { get { return (Product[])products.Clone(); } }
 
 		public Product WithID(string id)
 		{
@@ -138,14 +123,13 @@ namespace UnityEngine.Purchasing
 
 		private ConfigurationBuilder() { }
 
-		public static ConfigurationBuilder Instance(IPurchasingModule first, params IPurchasingModule[] rest)
+		public static ConfigurationBuilder Instance(IPurchasingModule module)
 		{
 			return new ConfigurationBuilder();
 		}
 
 		public ConfigurationBuilder AddProduct(string id, ProductType type)
 		{
-			products.RemoveAll(p => p.id == id);
 			products.Add(new ProductDefinition(id, type));
 			return this;
 		}
@@ -155,8 +139,6 @@ namespace UnityEngine.Purchasing
 	{
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
-			if (listener == null) throw new ArgumentNullException("listener");
-			if (builder == null) throw new ArgumentNullException("builder");
 			List<Product> products = new List<Product>();
 			foreach (ProductDefinition d in builder.products)
 			{
@@ -164,18 +146,15 @@ namespace UnityEngine.Purchasing
 			}
 			Debug.Log("Purchasing: Initialize with " + products.Count + " product(s)");
 			StandInStore store = new StandInStore(listener, new ProductCollection(products.ToArray()));
-			PurchasingRunner.Later(listener, () =>
+			PurchasingRunner.Later(() =>
 			{
-				if (products.Count == 0)
+				if (Application.internetReachability == NetworkReachability.NotReachable)
 				{
-					Debug.Log("Purchasing: initialisation failed: NoProductsAvailable");
-					listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
+					Debug.Log("Purchasing: the store cannot be reached (offline); no answer");
+					return;
 				}
-				else
-				{
-					Debug.Log("Purchasing: initialised (billing stand-in: purchases are declined)");
-					listener.OnInitialized(store, store);
-				}
+				Debug.Log("Purchasing: initialised (billing stand-in: purchases are declined)");
+				listener.OnInitialized(store, store);
 			});
 		}
 
@@ -200,7 +179,7 @@ namespace UnityEngine.Purchasing
 
 		public void InitiatePurchase(Product product)
 		{
-			string id = product == null ? "(null)" : product.definition.id;
+			string id = product.definition.id;
 			Debug.Log("Purchasing: InitiatePurchase(" + id + ")");
 			PurchasingRunner.Later(() =>
 			{
@@ -220,7 +199,7 @@ namespace UnityEngine.Purchasing
 			PurchasingRunner.Later(() =>
 			{
 				Debug.Log("Purchasing: RestoreTransactions -> false (nothing to restore)");
-				if (callback != null) callback(false);
+				callback(false);
 			});
 		}
 	}
@@ -229,29 +208,24 @@ namespace UnityEngine.Purchasing
 	internal class PurchasingRunner : MonoBehaviour
 	{
 		private const int DelayFrames = 5;
-		private const int RetryFrames = 1500;
 
 		private class Pending
 		{
 			public int framesLeft;
 			public Action action;
-			public IStoreListener initialising;   // an initialisation needs the network
 		}
 
 		private static PurchasingRunner current;
 		private static int lastFrame = -1;
 		private readonly List<Pending> pending = new List<Pending>();
 
-		internal static void Later(Action action) => Later(null, action);
-
-		internal static void Later(IStoreListener initialising, Action action)
+		internal static void Later(Action action)
 		{
 			int frame = Time.frameCount;
 			if (frame < lastFrame) current = null; // the engine was started anew
 			lastFrame = frame;
 			if (current == null) current = new GameObject("Purchasing").AddComponent<PurchasingRunner>();
-			if (initialising != null) current.pending.RemoveAll(p => p.initialising == initialising);
-			current.pending.Add(new Pending { framesLeft = DelayFrames, action = action, initialising = initialising });
+			current.pending.Add(new Pending { framesLeft = DelayFrames, action = action });
 		}
 
 		private void Update()
@@ -259,12 +233,6 @@ namespace UnityEngine.Purchasing
 			foreach (Pending p in pending.ToArray())
 			{
 				if (--p.framesLeft > 0) continue;
-				if (p.initialising != null && Application.internetReachability == NetworkReachability.NotReachable)
-				{
-					Debug.Log("Purchasing: the store cannot be reached (offline); trying again in 30 s");
-					p.framesLeft = RetryFrames;
-					continue;
-				}
 				pending.Remove(p);
 				p.action();
 			}
