@@ -9,18 +9,18 @@ public class AdsTests
 	[Fact]
 	public void LaunchInitialisesTheAdsAndAnInterstitialShowsBetweenLevelsWhileNothingIsBought()
 	{
-		Walk.Launch();
-		Walk.Find("New game");
+		Launch();
+		Until(() => Shown("New game"));
 		Assert.True(Advertisement.isInitialized);
 		AdsManager.Instance.ShowInterstitial();   // as GameManager does when Ok leads to the next level
 		Assert.Equal(1, Advertisement.ShowCount);
-		Walk.NoExceptions();
+		NoExceptions();
 	}
 
 	[Fact]
 	public void AnyPurchaseStopsTheInterstitials()
 	{
-		Walk.Launch();
+		Launch();
 		Engine.Run(0.1f);
 		ConfigurationManager.Instance.isThornTreePurchased = true;
 		AdsManager.Instance.ShowInterstitial();
@@ -35,23 +35,23 @@ public class AskForReviewTests
 	// A caller takes the screen from the main menu, asks, and brings the main menu back when done.
 	static AskForReviewProcess AskFromTheMainMenu(string answer)
 	{
-		Walk.Find("New game");
+		Until(() => Shown("New game"));
 		Singletons.mainMenu.OnOptionChosen(Menu.Command.None);
 		Host.Wait(3);
 		var asker = new GameObject("Caller").AddComponent<AskForReviewProcess>();
 		asker.AskForReview(Singletons.mainMenu.cameraTransform, () => Singletons.mainMenu.Show());
-		Walk.Find("Enjoying the game?");
-		Walk.Tap(answer);
-		Walk.Find("New game");
-		Walk.NoExceptions();
+		Until(() => Shown("Enjoying the game?"));
+		Tap(answer);
+		Until(() => Shown("New game"));
+		NoExceptions();
 		return asker;
 	}
 
 	[Fact]
 	public void NeverIsSavedAndTheMainMenuAsksThePlugIn()
 	{
-		string dir = Walk.Launch();
-		Walk.RunUntilLogged("EtceteraAndroid: askForReview(20, 200, 200, Rate this game, Enjoying the game?");
+		string dir = Launch();
+		Until(() => Logged("EtceteraAndroid: askForReview(20, 200, 200, Rate this game, Enjoying the game?") > 0);
 		AskFromTheMainMenu("Never");
 		Game.Start(dir);
 		Assert.True(ConfigurationManager.Instance.askForReview_hasUserDeclinedToRate);
@@ -63,7 +63,7 @@ public class AskForReviewTests
 	{
 		foreach (string answer in new[] { "OK", "Later" })
 		{
-			Walk.Launch();
+			Launch();
 			AskFromTheMainMenu(answer);
 			ConfigurationManager cm = ConfigurationManager.Instance;
 			Assert.Equal(answer == "OK", cm.askForReview_hasUserRatedCurrentVersion);

@@ -10,7 +10,7 @@ public class MusicTests
 		new[] { "Source 1", "Source 2" }.Select(n => MusicManager.instance.transform.Find(n).GetComponent<AudioSource>()).ToArray();
 
 	// The one source left on once a fade is over, playing the given clip.
-	static void Plays(string clip) => StagePlay.Until(() =>
+	static void Plays(string clip) => Until(() =>
 	{
 		AudioSource[] on = Sources().Where(s => s.gameObject.activeSelf).ToArray();
 		return on.Length == 1 && on[0].clip != null && on[0].clip.name == clip && on[0].isPlaying && on[0].volume == 1;
@@ -26,12 +26,12 @@ public class MusicTests
 	[Fact]
 	public void NewGameCrossFadesFromTheMenuSongToTheLevelSong()
 	{
-		StagePlay.Launch();
+		Launch();
 		Plays("MainMenuBirds");
 		AudioSource menu = Sources().Single(s => s.gameObject.activeSelf);
-		StagePlay.Tap(StagePlay.T("NewGame"));
+		Tap(T("NewGame"));
 
-		StagePlay.Until(() => Sources().Any(s => s.clip != null && s.clip.name == "WilburBirds" && s.isPlaying));
+		Until(() => Sources().Any(s => s.clip != null && s.clip.name == "WilburBirds" && s.isPlaying));
 		AudioSource level = Sources().Single(s => s != menu);
 		Host.Wait(1);
 		Assert.InRange(level.volume, 0.3f, 0.7f);
@@ -43,12 +43,12 @@ public class MusicTests
 	[Fact]
 	public void MusicFollowsTheMusicAndSoundSettings()
 	{
-		StagePlay.Launch(cm => cm.sound = false);
+		Launch(cm => cm.sound = false);
 		Plays("MainMenuNoBirds");
 		Settings(music: false, sound: true);
 		Plays("BirdSoundsOnly");
 		Settings(music: false, sound: false);
-		StagePlay.Until(() => Sources().All(s => !s.gameObject.activeSelf));
+		Until(() => Sources().All(s => !s.gameObject.activeSelf));
 		MusicManager.instance.FadeTo(LevelsManager.Level.Bjorn);   // silent, but remembered
 		Host.Wait(3);
 		Assert.All(Sources(), s => Assert.False(s.gameObject.activeSelf));
@@ -59,9 +59,9 @@ public class MusicTests
 	[Fact]
 	public void EverySoundSourceFollowsTheSoundSettingButTheMusicSourcesStayOn()
 	{
-		StagePlay.Launch(cm => cm.sound = false);
-		StagePlay.Tap(StagePlay.T("NewGame"));
-		StagePlay.Until(() => Singletons.gameManager.playerArcherPosition != null);
+		Launch(cm => cm.sound = false);
+		Tap(T("NewGame"));
+		Until(() => Singletons.gameManager.playerArcherPosition != null);
 		SoundSource[] all = Object.FindObjectsOfType<SoundSource>();
 		Assert.Contains(all, s => s.name == "DrawSound");
 		Assert.Contains(all, s => s.name == "Thumpsound");   // made by a target as the level wakes

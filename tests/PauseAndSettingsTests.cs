@@ -10,30 +10,20 @@ public class PauseAndSettingsTests
 
 	static Animal Standing() => Object.FindObjectsOfType<Animal>().First(a => a.currentHitPoints > 0);
 
-	// Waits for the board with the text to be up, its menu taking touches.
-	static void Up(string text) => MenuWalk.Until(() => MenuWalk.Shown(text) && Object.FindObjectsOfType<TextMesh>()
-		.Any(m => m.text == text && m.GetComponentInParent<Menu>() is Menu menu && menu.isInteractionAllowed));
-
-	static void Tap(string text)
-	{
-		Up(text);
-		Assert.True(Host.TapText(text));
-	}
-
 	// A tap on an on/off board, until it has turned to the other text.
 	static void Flip(string text, string turned)
 	{
 		Tap(text);
 		Host.Wait(0.2f);
-		Assert.True(MenuWalk.Shown(turned));
+		Assert.True(Shown(turned));
 	}
 
 	static void Pause()
 	{
-		MenuWalk.Until(() => MenuWalk.Shown("II"));
+		Until(() => Shown("II"));
 		Host.Wait(1);   // slid in
 		Assert.True(Host.TapText("II"));
-		Up(Play.T("Resume"));
+		Up(T("Resume"));
 	}
 
 	// Job 9: the pause button pauses the level into the pause menu; Resume brings the in-game menu
@@ -44,7 +34,7 @@ public class PauseAndSettingsTests
 		Play.NewGame();
 		Pause();
 		string[] boards = { "Paused", "Settings", "View controls", "Main menu", "Quit", "Resume" };
-		Assert.Equal(boards, MenuWalk.Texts().Where(boards.Contains));
+		Assert.Equal(boards, Texts().Where(boards.Contains));
 		Assert.True(Singletons.gameManager.isPaused);
 		Assert.True(Singletons.guiManager.areControlsFrozen);
 		Assert.False(Singletons.gameManager.opponent.enabled);
@@ -53,8 +43,8 @@ public class PauseAndSettingsTests
 		Host.Wait(1);
 		Assert.Equal(at, board.position);
 
-		Tap(Play.T("Resume"));
-		MenuWalk.Until(() => MenuWalk.Shown("II") && !Singletons.gameManager.isPaused);
+		Tap(T("Resume"));
+		Until(() => Shown("II") && !Singletons.gameManager.isPaused);
 		Assert.False(Singletons.guiManager.areControlsFrozen);
 		Assert.True(Singletons.gameManager.opponent.enabled);
 		Host.Wait(0.5f);
@@ -62,7 +52,7 @@ public class PauseAndSettingsTests
 		var (_, arrow) = Play.Aim(Standing());
 		Host.Touch((1, TouchPhase.Ended, arrow.x, arrow.y));
 		Assert.Equal(ArrowControls.EState.Flying, ArcherPlayer.instance.shotArrowControls.State);
-		MenuWalk.NoExceptions();
+		NoExceptions();
 	}
 
 	// Job 10: each board flips its setting, which is saved and heard by the sounds, the music and the
@@ -72,9 +62,9 @@ public class PauseAndSettingsTests
 	{
 		Play.NewGame();
 		Pause();
-		Tap(Play.T("Settings"));
-		Up(Play.T("Back"));
-		Assert.Equal(new[] { "Settings", "Vibration on", "Sound on", "Music on", "Right-handed", "Back" }, MenuWalk.Texts());
+		Tap(T("Settings"));
+		Up(T("Back"));
+		Assert.Equal(new[] { "Settings", "Vibration on", "Sound on", "Music on", "Right-handed", "Back" }, Texts());
 
 		Flip("Sound on", "Sound off");
 		Assert.False(Config.sound);
@@ -87,21 +77,21 @@ public class PauseAndSettingsTests
 		Transform bow = ArcherPlayer.instance.bowGO.transform;
 		Assert.True(bow.Find("BowLeft").gameObject.activeSelf && !bow.Find("Bow").gameObject.activeSelf);
 		Flip("Vibration on", "Vibration off");
-		Assert.False(MenuWalk.Logged("Handheld.Vibrate"));
+		Assert.Equal(0, Logged("Handheld.Vibrate"));
 		ScreenText vibration = Host.Screen().First(t => t.Text == "Vibration off");
 		Host.Touch((0, TouchPhase.Began, vibration.X, vibration.Y));
 		Host.Touch((0, TouchPhase.Ended, vibration.X, vibration.Y));
 		Host.Touch((0, TouchPhase.Began, vibration.X, vibration.Y));   // still turning: ignored
 		Host.Touch((0, TouchPhase.Ended, vibration.X, vibration.Y));
 		Host.Wait(0.6f);
-		Assert.True(MenuWalk.Shown("Vibration on") && Config.vibrate);
-		Assert.True(MenuWalk.Logged("Handheld.Vibrate"));
+		Assert.True(Shown("Vibration on") && Config.vibrate);
+		Assert.True(Logged("Handheld.Vibrate") > 0);
 
-		Tap(Play.T("Back"));
-		Tap(Play.T("MainMenu"));
-		MenuWalk.Until(() => MenuWalk.Shown(Play.T("NewGame")) || MenuWalk.Shown(Play.T("Continue")));
+		Tap(T("Back"));
+		Tap(T("MainMenu"));
+		Until(() => Shown(T("NewGame")) || Shown(T("Continue")));
 		Assert.Null(GameObject.Find("Target_Boar System"));
-		MenuWalk.NoExceptions();
+		NoExceptions();
 
 		Game.Start(Application.persistentDataPath);   // the next launch reads the saved settings
 		Assert.False(Config.sound || Config.music || Config.isRightHanded);
@@ -115,24 +105,24 @@ public class PauseAndSettingsTests
 	{
 		Play.NewGame();
 		Pause();
-		Tap(Play.T("ViewControls"));
-		Tap(Play.T("CalibrateMenu"));
-		Up(Play.T("CalibratePosition"));
+		Tap(T("ViewControls"));
+		Tap(T("CalibrateMenu"));
+		Up(T("CalibratePosition"));
 		Host.Tilt(0.1f, -0.5f, -0.85f);
-		Tap(Play.T("CalibratePosition"));
+		Tap(T("CalibratePosition"));
 		Host.Tilt(0, 0, -1);   // the tilt at the tap counts
-		Up(Play.T("CalibrationConfirmed"));
+		Up(T("CalibrationConfirmed"));
 		Assert.Equal(new[] { 0.1f, -0.5f, -0.85f }, new[] { Config.zeroAngleX, Config.zeroAngleY, Config.zeroAngleZ });
 		Tap("OK");
-		MenuWalk.Until(() => MenuWalk.Shown("II") && !Singletons.gameManager.isPaused);
+		Until(() => Shown("II") && !Singletons.gameManager.isPaused);
 
 		Pause();
-		Tap(Play.T("ViewControls"));
-		Tap(Play.T("CalibrateMenu"));
-		Tap(Play.T("ResetCalibration"));
-		Up(Play.T("CalibrationResetConfirmed"));
+		Tap(T("ViewControls"));
+		Tap(T("CalibrateMenu"));
+		Tap(T("ResetCalibration"));
+		Up(T("CalibrationResetConfirmed"));
 		Assert.Equal(new[] { -0.724487f, -0.724487f, -0.706375f }, new[] { Config.zeroAngleX, Config.zeroAngleY, Config.zeroAngleZ });
-		MenuWalk.NoExceptions();
+		NoExceptions();
 	}
 
 	// Job 11's boards: each flips the setting it is named for; finger control the first time shows the
@@ -143,9 +133,9 @@ public class PauseAndSettingsTests
 	{
 		Play.NewGame();
 		Pause();
-		Tap(Play.T("ViewControls"));
-		Up(Play.T("Back"));
-		Assert.Equal(new[] { "View controls", "Tilt control", "Sensitivity: low", "Left/right normal", "Up/down normal", "Calibrate", "Back" }, MenuWalk.Texts());
+		Tap(T("ViewControls"));
+		Up(T("Back"));
+		Assert.Equal(new[] { "View controls", "Tilt control", "Sensitivity: low", "Left/right normal", "Up/down normal", "Calibrate", "Back" }, Texts());
 		Flip("Sensitivity: low", "Sensitivity: high");
 		Flip("Left/right normal", "Left/right reversed");
 		Flip("Up/down normal", "Up/down reversed");
@@ -154,18 +144,18 @@ public class PauseAndSettingsTests
 
 		Flip("Tilt control", "Finger control");
 		Assert.False(Config.isTiltControl);
-		Tap(Play.T("ShowFingerControlTutorial2"));
-		Assert.Contains(Play.T("FingerControlTutorial1"), MenuWalk.Texts());
-		Tap(Play.T("UpdateViewControls"));
-		Assert.Contains(Play.T("FingerControlTutorial2"), MenuWalk.Texts());
+		Tap(T("ShowFingerControlTutorial2"));
+		Assert.Contains(T("FingerControlTutorial1"), Texts());
+		Tap(T("UpdateViewControls"));
+		Assert.Contains(T("FingerControlTutorial2"), Texts());
 		Assert.True(Config.hasShownFingerControlTutorial);
-		Up(Play.T("Back"));
-		Assert.Equal(new[] { "View controls", "Finger control", "Back" }, MenuWalk.Texts());
+		Up(T("Back"));
+		Assert.Equal(new[] { "View controls", "Finger control", "Back" }, Texts());
 
 		Flip("Finger control", "Tilt control");
-		Up(Play.T("Resume"));
+		Up(T("Resume"));
 		Assert.True(Config.isTiltControl);
-		MenuWalk.NoExceptions();
+		NoExceptions();
 	}
 
 	// The game manager's pause and unpause reach the opponent, the boards, the catapult and a flying
@@ -174,10 +164,10 @@ public class PauseAndSettingsTests
 	public void PauseStopsTheOpponentBoardsCatapultAndArrowUntilUnpaused()
 	{
 		Play.Bjorn();
-		Play.Until(() => Singletons.gameManager.isStageActive);
+		Until(() => Singletons.gameManager.isStageActive);
 		Transform arm = Object.FindObjectOfType<Catapult>().transform.Find("Catapult_Arm");
 		Quaternion rest = arm.localRotation;
-		MenuWalk.Until(() => arm.localRotation != rest);   // cocking
+		Until(() => arm.localRotation != rest);   // cocking
 		Host.Touch((0, TouchPhase.Began, 360, 700));
 		Host.Touch((1, TouchPhase.Began, 360, 550));
 		Host.Wait(0.3f);
@@ -197,7 +187,7 @@ public class PauseAndSettingsTests
 		Host.Wait(0.1f);
 		object[] going = state();
 		Assert.All(Enumerable.Range(0, 4), i => Assert.NotEqual(paused[i], going[i]));
-		MenuWalk.NoExceptions();
+		NoExceptions();
 	}
 
 	// The view's turn (degrees right and up) in 0.2 s at that acceleration, to 0.01 degree.

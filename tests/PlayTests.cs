@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -9,37 +7,11 @@ using Xunit;
 // fingers (or the mouse) on the screen, and what the screen and the game then show.
 public static class Play
 {
-	public static string T(string key) => TranslationManager.Instance.GetText(key);
-
-	public static bool Shown(string text) => Host.Screen().Any(s => s.Text == text);
-
-	public static void Until(Func<bool> condition, float seconds = 20)
-	{
-		for (int i = 0; i < seconds / 0.02f && !condition(); i++)
-			Host.Frame();
-		Assert.True(condition(), "still waiting at " + Time.time + " s; screen: " + string.Join(" | ", Host.Screen()));
-	}
-
-	// A second launch on a save whose tutorial is done (and, unless firstTime, the first-time menus and
-	// messages too), at the main menu.
-	public static void Launch(bool firstTime = false, bool editor = false, Action<ConfigurationManager> prepare = null)
-	{
-		string dir = Path.Combine(Path.GetTempPath(), "archery-tests", Guid.NewGuid().ToString("N"));
-		Game.Start(dir);
-		ConfigurationManager cm = ConfigurationManager.Instance;
-		cm.hasShownTutorial = true;
-		if (!firstTime)
-			cm.askedHandedness = cm.hasShownKeepTargetUpTip = cm.hasShownFingerControlTip = cm.hasShownMessage_YourChallengeBegins = true;
-		prepare?.Invoke(cm);
-		Game.Start(dir, editor: editor);
-		Until(() => Shown(T("Tutorial")));
-		Host.Wait(1.5f);   // the boards settle
-	}
-
 	// New Game from the main menu, until the stage runs.
 	public static void NewGame(bool editor = false)
 	{
 		Launch(editor: editor);
+		Up(T("NewGame"));
 		ScreenText newGame = Host.Screen().First(t => t.Text == T("NewGame"));
 		if (editor)
 		{
@@ -54,14 +26,13 @@ public static class Play
 	// Bjorn stage One from the resume menu (Continue, Bjorn's board), on a save that has him unlocked.
 	public static void Bjorn(bool firstTime = false)
 	{
-		Launch(firstTime, prepare: cm =>
+		Launch(cm =>
 		{
 			cm.SetIsUnlocked(LevelsManager.Level.Wilbur, LevelsManager.Stage.Two, true);
 			cm.SetIsUnlocked(LevelsManager.Level.Bjorn, LevelsManager.Stage.One, true);
-		});
-		Assert.True(Host.TapText(T("Continue")));
-		Until(() => Shown(T("BjornTheMighty")));
-		Assert.True(Host.TapText(T("BjornTheMighty")));
+		}, firstTime);
+		Tap(T("Continue"));
+		Tap(T("BjornTheMighty"));
 	}
 
 	public static Animal Target(string name) => UnityEngine.Object.FindObjectsOfType<Animal>().First(a => a.name == name);
@@ -88,8 +59,6 @@ public static class Play
 		return (bow, arrow);
 	}
 
-	public static string[] Exceptions() => Engine.LogHistory.Where(l => l.StartsWith("Exception")).ToArray();
-
 	public static T Field<T>(object o, string name) =>
 		(T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 }
@@ -101,26 +70,26 @@ public class PlayTests
 	public void LevelLoadsBehindItsLoadingMenuShowsTheFirstTimeMenusInOrderThenTheStageStartMessage()
 	{
 		Play.Bjorn(firstTime: true);
-		Play.Until(() => Play.Shown(Play.T("BjornTheMighty")));
-		Play.Until(() => Host.Darkness > 0.9f);
+		Until(() => Shown(T("BjornTheMighty")));
+		Until(() => Host.Darkness > 0.9f);
 		Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<AnimalFlipBoardTarget>().Length);
 
-		Play.Until(() => Play.Shown(Play.T("RightHanded")));
-		Assert.True(Host.TapText(Play.T("RightHanded")));
-		Play.Until(() => Play.Shown(Play.T("KeepTargetUp")));
+		Until(() => Shown(T("RightHanded")));
+		Assert.True(Host.TapText(T("RightHanded")));
+		Until(() => Shown(T("KeepTargetUp")));
 		Host.Wait(2);
 		Assert.True(Host.TapText("OK"));
-		Play.Until(() => Play.Shown(Play.T("FingerControlAlternative")));
+		Until(() => Shown(T("FingerControlAlternative")));
 		Host.Wait(2);
 		Assert.True(Host.TapText("OK"));
-		Play.Until(() => Play.Shown(Play.T("Message_YourChallengeBegins")));
-		Play.Until(() => Play.Shown(Play.T("You") + ":") && Play.Shown("Bjorn:") && Singletons.gameManager.isStageActive);
+		Until(() => Shown(T("Message_YourChallengeBegins")));
+		Until(() => Shown(T("You") + ":") && Shown("Bjorn:") && Singletons.gameManager.isStageActive);
 		Assert.Equal(MusicManager.Song.Bjorn, Play.Field<MusicManager.Song>(MusicManager.instance, "activeSong"));
-		Assert.Empty(Play.Exceptions());
+		NoExceptions();
 
 		Play.Bjorn();   // asked once: the next launch goes straight to the stage
-		Play.Until(() => Singletons.gameManager.isStageActive);
-		Assert.False(Play.Shown("OK") || Play.Shown(Play.T("Message_YourChallengeBegins")));
+		Until(() => Singletons.gameManager.isStageActive);
+		Assert.False(Shown("OK") || Shown(T("Message_YourChallengeBegins")));
 	}
 
 	[Fact]
@@ -134,16 +103,16 @@ public class PlayTests
 		ArrowControls shot = ArcherPlayer.instance.shotArrowControls;
 		Assert.Equal(ArrowControls.EState.Flying, shot.State);
 		Assert.Same(shot.arrowFollowCamera._camera, CameraManager.Instance.MainCamera);
-		Play.Until(() => boar.currentHitPoints == 0, 1);
+		Until(() => boar.currentHitPoints == 0, 1);
 		int score = ArcherPlayer.instance.stageScore;
 		Assert.True(score > 48);   // 40 + kill bonus 8, with the bonuses of a moving board
-		Assert.True(Play.Shown("KO! 48"));
+		Assert.True(Shown("KO! 48"));
 
 		Host.Touch((0, TouchPhase.Ended, bow.x, bow.y));
-		Play.Until(() => CameraManager.Instance.MainCamera == scenery && ArcherPlayer.instance.IsStartingPosition(), 5);
-		Play.Until(() => Play.Shown(score.ToString()), 5);   // the texts rose into the in-game menu
+		Until(() => CameraManager.Instance.MainCamera == scenery && ArcherPlayer.instance.IsStartingPosition(), 5);
+		Until(() => Shown(score.ToString()), 5);   // the texts rose into the in-game menu
 		Assert.DoesNotContain(Singletons.gameManager.GetTargets(), t => t == boar);
-		Assert.Empty(Play.Exceptions());
+		NoExceptions();
 	}
 
 	[Fact]
@@ -160,10 +129,10 @@ public class PlayTests
 		Host.Wait(0.3f);
 		Host.Touch((1, TouchPhase.Ended, bow.x, bow.y - 550));
 		ArrowControls shot = ArcherPlayer.instance.shotArrowControls;
-		Play.Until(() => shot.State == ArrowControls.EState.Stuck, 2);
+		Until(() => shot.State == ArrowControls.EState.Stuck, 2);
 		Assert.Equal("Terrain", shot.transform.parent.name);
 		Assert.Equal(0, ArcherPlayer.instance.stageScore);
-		Play.Until(() => shot == null, 2);
+		Until(() => shot == null, 2);
 	}
 
 	[Fact]
@@ -177,7 +146,7 @@ public class PlayTests
 		Host.Mouse(at.x, at.y, true);
 		Host.Mouse(at.x, at.y, false);
 		Assert.NotNull(ArcherPlayer.instance.shotArrowControls);
-		Play.Until(() => goat.currentHitPoints < 40, 3);
+		Until(() => goat.currentHitPoints < 40, 3);
 		Assert.True(ArcherPlayer.instance.stageScore > 0);
 	}
 }
@@ -215,7 +184,7 @@ public class ScoringTests
 
 		Assert.False(goat.OnDirectArrowHit(At(goat), 30, Vector3.forward, player, out int dying));   // no longer alive
 		Assert.Equal(0, dying);
-		Play.Until(() => !Singletons.gameManager.GetTargets().Contains(goat), 2);   // flipped over, then dead
+		Until(() => !Singletons.gameManager.GetTargets().Contains(goat), 2);   // flipped over, then dead
 		Assert.NotEqual(Quaternion.Euler(90, 0, 0), goat.transform.localRotation);
 		Assert.Equal(45 + 27 + 144, player.stageScore);
 	}
@@ -266,16 +235,16 @@ public class ScoringTests
 		deer.OnDirectArrowHit(At(deer), 50, Vector3.forward, ArcherPlayer.instance, out int score);
 		int total = ArcherPlayer.instance.stageScore;
 		Assert.True(total > score);   // 25 m away and running: both bonuses
-		Play.Until(() => Play.Shown(string.Format(Play.T("SpeedBonus"), total - score - (score * 4 / 3))), 1);
-		Assert.True(Play.Shown(score.ToString()) && Play.Shown(string.Format(Play.T("DistanceBonus"), score * 4 / 3)));
+		Until(() => Shown(string.Format(T("SpeedBonus"), total - score - (score * 4 / 3))), 1);
+		Assert.True(Shown(score.ToString()) && Shown(string.Format(T("DistanceBonus"), score * 4 / 3)));
 		Host.Wait(3);   // the player's texts wait for the arrow camera
-		Assert.False(Play.Shown(total.ToString()));
+		Assert.DoesNotContain(total.ToString(), Texts());
 
 		bool sent = false;
 		Singletons.scoreTextManager.SendAllScoreTextsToIngameMenu(() => sent = true);
-		Play.Until(() => sent, 3);
-		Assert.True(Play.Shown(total.ToString()));
-		Assert.False(Play.Shown(score.ToString()));
+		Until(() => sent, 3);
+		Assert.True(Shown(total.ToString()));
+		Assert.DoesNotContain(score.ToString(), Texts());
 		sent = false;
 		Singletons.scoreTextManager.SendAllScoreTextsToIngameMenu(() => sent = true);   // none left: at once
 		Assert.True(sent);
@@ -301,7 +270,7 @@ public class OpponentTests
 		OpponentWidget widget = IngameMenu.instance.opponentWidget;
 		var faces = new System.Collections.Generic.HashSet<OpponentWidget.FaceExpression>();
 		bool watched = false;
-		Play.Until(() =>
+		Until(() =>
 		{
 			faces.Add(Play.Field<OpponentWidget.FaceExpression>(widget, "faceExpression"));
 			watched |= Play.Field<Material>(widget, "mat").mainTexture is RenderTexture;   // its arrow camera in the widget
@@ -310,9 +279,9 @@ public class OpponentTests
 		Assert.Contains(OpponentWidget.FaceExpression.DRAWING_BOW, faces);
 		Assert.True(faces.Contains(OpponentWidget.FaceExpression.SEARCHING_LEFT) || faces.Contains(OpponentWidget.FaceExpression.SEARCHING_RIGHT));
 		Assert.True(watched);
-		Play.Until(() => Play.Shown(opponent.stageScore.ToString()) && Play.Field<OpponentWidget.FaceExpression>(widget, "faceExpression") == OpponentWidget.FaceExpression.OWN_HIT_EASY, 5);
+		Until(() => Shown(opponent.stageScore.ToString()) && Play.Field<OpponentWidget.FaceExpression>(widget, "faceExpression") == OpponentWidget.FaceExpression.OWN_HIT_EASY, 5);
 		Assert.Equal(0, ArcherPlayer.instance.stageScore);
-		Assert.Empty(Play.Exceptions());
+		NoExceptions();
 	}
 
 	[Fact]
@@ -346,21 +315,21 @@ public class OpponentTests
 	public void CatapultCocksLoadsAndFlingsADuckThatEscapesOnLandingThenWaitsForTheNext()
 	{
 		Play.Bjorn();
-		Play.Until(() => Singletons.gameManager.isStageActive);
+		Until(() => Singletons.gameManager.isStageActive);
 		Catapult catapult = UnityEngine.Object.FindObjectOfType<Catapult>();
 		CatapultDuck duck = null;
-		Play.Until(() => (duck = UnityEngine.Object.FindObjectOfType<CatapultDuck>()) != null, 15);
+		Until(() => (duck = UnityEngine.Object.FindObjectOfType<CatapultDuck>()) != null, 15);
 		Assert.Equal(4, Play.Field<int>(catapult, "duckAmmo"));
 		Assert.False(duck.IsReady());   // on the arm
-		Play.Until(() => duck.IsReady() && Singletons.gameManager.GetTargets().Contains(duck), 5);
+		Until(() => duck.IsReady() && Singletons.gameManager.GetTargets().Contains(duck), 5);
 		Vector3 released = duck.transform.position;
 		Host.Wait(1);
 		Assert.True(duck.transform.position.x > released.x + 5);   // flying across
 		Assert.True(((ITargetSpawner)catapult).HasMoreTargetsToSpawn());
-		Play.Until(() => duck == null, 15);   // landed on the ground
+		Until(() => duck == null, 15);   // landed on the ground
 		Assert.DoesNotContain(Singletons.gameManager.GetTargets(), t => t is CatapultDuck);
-		Play.Until(() => UnityEngine.Object.FindObjectOfType<CatapultDuck>() != null, 15);
+		Until(() => UnityEngine.Object.FindObjectOfType<CatapultDuck>() != null, 15);
 		Assert.Equal(3, Play.Field<int>(catapult, "duckAmmo"));
-		Assert.Empty(Play.Exceptions());
+		NoExceptions();
 	}
 }

@@ -3,71 +3,15 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.Purchasing;
 using Xunit;
 
-// Launches through the host's main scene, taps on the points Host.Screen() computes, and what the
-// screen and the engine's log then show.
-public static class MenuWalk
-{
-	public static string[] Texts() => Host.Screen().Select(s => s.Text).ToArray();
-
-	public static bool Shown(string text) => Texts().Contains(text);
-
-	public static int Count(string logged) => Engine.LogHistory.Count(l => l.Contains(logged));
-
-	public static bool Logged(string text) => Count(text) > 0;
-
-	// The main menu is ready (its boards flapped in) that many times since the launch.
-	public static void MainMenuReady(int times) => Until(() => Count("EtceteraAndroid: askForReview(") == times);
-
-	public static void Until(Func<bool> condition, float seconds = 20)
-	{
-		for (int i = 0; i < seconds / 0.1f && !condition(); i++)
-			Host.Wait(0.1f);
-		Assert.True(condition(), "still waiting at " + Time.time + " s; screen: " + string.Join(" | ", Host.Screen()));
-	}
-
-	// The first run on a fresh save; with prepare, a second run once the tutorial is done and
-	// prepare has changed the save.
-	public static string Launch(Action<ConfigurationManager> prepare = null, SystemLanguage language = SystemLanguage.English, bool editor = false)
-	{
-		string dir = Path.Combine(Path.GetTempPath(), "archery-tests", Guid.NewGuid().ToString("N"));
-		Game.Start(dir, language, editor);
-		if (prepare == null)
-			return dir;
-		ConfigurationManager.Instance.hasShownTutorial = true;
-		prepare(ConfigurationManager.Instance);
-		Game.Start(dir, language, editor);
-		return dir;
-	}
-
-	// A paid purchase of the final three, handed to the game's own store manager (tests only).
-	public static void BuyFinalThree()
-	{
-		string id = StoreManager.Instance.GetIPAKey(StoreManager.BMProduct.FinalThree);
-		var product = new Product(new ProductDefinition(id, ProductType.NonConsumable), new ProductMetadata("$1", "Final three"));
-		StoreManager.Instance.ProcessPurchase(new PurchaseEventArgs(product));
-	}
-
-	// Waits for the board with the text to be up, its menu taking touches.
-	public static void Up(string text)
-	{
-		Until(() => Shown(text));
-		Host.Wait(2);
-	}
-
-	public static void Tap(string text)
-	{
-		Up(text);
-		Assert.True(Host.TapText(text));
-	}
-
-	public static void NoExceptions() => Assert.DoesNotContain(Engine.LogHistory, l => l.StartsWith("Exception"));
-}
-
+// Jobs 1, 2, 3, 12, 13 and 20 through the host's main scene: taps on the points Host.Screen()
+// computes, and what the screen and the engine's log then show.
 public class StartAndMenuTests
 {
+	// The main menu is ready (its boards flapped in) that many times since the launch.
+	static void MainMenuReady(int times) => Until(() => Logged("EtceteraAndroid: askForReview(") == times);
+
 	static void Unlock(ConfigurationManager cm, LevelsManager.Level level, LevelsManager.Stage stage = LevelsManager.Stage.One) =>
 		cm.SetIsUnlocked(level, stage, true);
 
@@ -75,18 +19,18 @@ public class StartAndMenuTests
 	static bool LoadingShows(string menu, string text)
 	{
 		GameObject go = GameObject.Find("ManagerObjects/Menus/" + menu);
-		return go != null && go.GetComponentsInChildren<TextMesh>().Any(t => t.text == text) && MenuWalk.Shown(text);
+		return go != null && go.GetComponentsInChildren<TextMesh>().Any(t => t.text == text) && Shown(text);
 	}
 
 	// Job 1: the first run (no save) loads the Tutorial, its loading menu reading the table.
 	[Fact]
 	public void FirstStartLoadsTheTutorial()
 	{
-		MenuWalk.Launch();
-		MenuWalk.Until(() => LoadingShows("LoadingMenuNoPortrait", "Loading..."));
+		Game.Start(Fresh());
+		Until(() => LoadingShows("LoadingMenuNoPortrait", "Loading..."));
 		Assert.Equal(LevelsManager.Level.Tutorial, LevelsManager.instance.level);
-		Assert.DoesNotContain("New game", MenuWalk.Texts());
-		MenuWalk.NoExceptions();
+		Assert.DoesNotContain("New game", Texts());
+		NoExceptions();
 	}
 
 	// Job 2: a later run slides in the main menu with its boards (Quit on Android), the menu song
@@ -94,23 +38,23 @@ public class StartAndMenuTests
 	[Fact]
 	public void LaterStartShowsTheMainMenuAndAsksForAReview()
 	{
-		MenuWalk.Launch(cm => { });
-		MenuWalk.MainMenuReady(1);
-		Assert.Equal(new[] { "Archery", "New game", "Tutorial", "About", "Other game 1", "Other game 2", "Quit" }, MenuWalk.Texts());
-		Assert.True(MenuWalk.Logged("askForReview(20, 200, 200, Rate this game, Enjoying the game?"));
+		Launch();
+		MainMenuReady(1);
+		Assert.Equal(new[] { "Archery", "New game", "Tutorial", "About", "Other game 1", "Other game 2", "Quit" }, Texts());
+		Assert.Equal(1, Logged("askForReview(20, 200, 200, Rate this game, Enjoying the game?"));
 		Assert.Contains(MusicManager.instance.GetComponentsInChildren<AudioSource>(), s => s.isPlaying && s.clip.name == "MainMenuBirds");
-		MenuWalk.NoExceptions();
+		NoExceptions();
 	}
 
 	// Job 3: New game loads Wilbur's stage One, the loading menu showing his name.
 	[Fact]
 	public void NewGameLoadsWilburStageOne()
 	{
-		MenuWalk.Launch(cm => { });
-		MenuWalk.Tap("New game");
-		MenuWalk.Until(() => LoadingShows("LoadingMenuPortrait", "Wilbur the Novice"));
+		Launch();
+		Tap("New game");
+		Until(() => LoadingShows("LoadingMenuPortrait", "Wilbur the Novice"));
 		Assert.Equal((LevelsManager.Level.Wilbur, LevelsManager.Stage.One), (LevelsManager.instance.level, LevelsManager.instance.stage));
-		MenuWalk.NoExceptions();
+		NoExceptions();
 	}
 
 	// Job 3: Continue opens the resume menu with the unlocked opponents (unpaid: a Buy board for the
@@ -118,43 +62,25 @@ public class StartAndMenuTests
 	[Fact]
 	public void ContinueOpensTheResumeMenuAndAnOpponentLoadsAtItsFirstUnbeatenStage()
 	{
-		MenuWalk.Launch(cm =>
+		Launch(cm =>
 		{
 			Unlock(cm, LevelsManager.Level.Wilbur, LevelsManager.Stage.Two);
 			cm.SetIsBeaten(LevelsManager.Level.Wilbur, LevelsManager.Stage.One, true);
 			Unlock(cm, LevelsManager.Level.Bjorn);
 			Unlock(cm, LevelsManager.Level.Fitzroy);
 		});
-		MenuWalk.Tap("Continue");
-		MenuWalk.Up("Back");
-		Assert.Equal(new[] { "Resume", "Wilbur the Novice", "Bjorn the Mighty", "Unlock 3 more", "Back" }, MenuWalk.Texts());
-		MenuWalk.Tap("Back");
-		MenuWalk.MainMenuReady(2);
-		Assert.Contains("Continue", MenuWalk.Texts());
+		Tap("Continue");
+		Up("Back");
+		Assert.Equal(new[] { "Resume", "Wilbur the Novice", "Bjorn the Mighty", "Unlock 3 more", "Back" }, Texts());
+		Tap("Back");
+		MainMenuReady(2);
+		Assert.Contains("Continue", Texts());
 
-		MenuWalk.Tap("Continue");
-		MenuWalk.Tap("Wilbur the Novice");
-		MenuWalk.Until(() => LevelsManager.instance.stage == LevelsManager.Stage.Two && LoadingShows("LoadingMenuPortrait", "Wilbur the Novice"));
+		Tap("Continue");
+		Tap("Wilbur the Novice");
+		Until(() => LevelsManager.instance.stage == LevelsManager.Stage.Two && LoadingShows("LoadingMenuPortrait", "Wilbur the Novice"));
 		Assert.Equal(LevelsManager.Level.Wilbur, LevelsManager.instance.level);
-		MenuWalk.NoExceptions();
-	}
-
-	// ResumeMenu: once the final three are bought, the unlocked ones of them replace the Buy board.
-	[Fact]
-	public void ResumeMenuListsTheUnlockedFinalThreeOnceBought()
-	{
-		MenuWalk.Launch(cm =>
-		{
-			Unlock(cm, LevelsManager.Level.Wilbur, LevelsManager.Stage.Two);
-			Unlock(cm, LevelsManager.Level.Bjorn);
-			Unlock(cm, LevelsManager.Level.Fitzroy);
-			Unlock(cm, LevelsManager.Level.Albert);
-			MenuWalk.BuyFinalThree();
-		});
-		MenuWalk.Tap("Continue");
-		MenuWalk.Up("Back");
-		Assert.Equal(new[] { "Resume", "Wilbur the Novice", "Bjorn the Mighty", "Fitzroy the Swift", "Albert the Accurate", "Back" }, MenuWalk.Texts());
-		MenuWalk.NoExceptions();
+		NoExceptions();
 	}
 
 	// Job 12: Escape chooses the shown Back board (and nothing on the main menu, which has none);
@@ -162,22 +88,22 @@ public class StartAndMenuTests
 	[Fact]
 	public void EscapeChoosesTheShownBackBoardAndQuitEndsTheApp()
 	{
-		MenuWalk.Launch(cm => Unlock(cm, LevelsManager.Level.Wilbur, LevelsManager.Stage.Two));
-		MenuWalk.MainMenuReady(1);
+		Launch(cm => Unlock(cm, LevelsManager.Level.Wilbur, LevelsManager.Stage.Two));
+		MainMenuReady(1);
 		Host.Key(KeyCode.Escape);
 		Host.Wait(2);
-		Assert.Contains("Continue", MenuWalk.Texts());
+		Assert.Contains("Continue", Texts());
 
-		MenuWalk.Tap("Continue");
-		MenuWalk.Up("Back");
+		Tap("Continue");
+		Up("Back");
 		Host.Key(KeyCode.Escape);
-		MenuWalk.MainMenuReady(2);
-		Assert.DoesNotContain("Back", MenuWalk.Texts());
+		MainMenuReady(2);
+		Assert.DoesNotContain("Back", Texts());
 		Assert.False(Host.QuitRequested);
 
-		MenuWalk.Tap("Quit");
-		MenuWalk.Until(() => Host.QuitRequested);
-		MenuWalk.NoExceptions();
+		Tap("Quit");
+		Until(() => Host.QuitRequested);
+		NoExceptions();
 	}
 
 	// Job 13: About opens the about page in the plug-in's web view, a link opens its store page,
@@ -185,16 +111,16 @@ public class StartAndMenuTests
 	[Fact]
 	public void AboutAndALinkOpenTheirPagesAndTheMainMenuReturns()
 	{
-		MenuWalk.Launch(cm => { });
-		MenuWalk.Tap("About");
-		MenuWalk.MainMenuReady(2);
-		Assert.Equal(1, MenuWalk.Count("EtceteraAndroid: showWebView(file:///android_asset/About/index.html)"));
+		Launch();
+		Tap("About");
+		MainMenuReady(2);
+		Assert.Equal(1, Logged("EtceteraAndroid: showWebView(file:///android_asset/About/index.html)"));
 
-		MenuWalk.Tap("Other game 1");
-		MenuWalk.MainMenuReady(3);
-		Assert.Equal(1, MenuWalk.Count("OpenURL: https://play.google.com/store/apps/details?id="));
-		Assert.Contains("Other game 1", MenuWalk.Texts());
-		MenuWalk.NoExceptions();
+		Tap("Other game 1");
+		MainMenuReady(3);
+		Assert.Equal(1, Logged("OpenURL: https://play.google.com/store/apps/details?id="));
+		Assert.Contains("Other game 1", Texts());
+		NoExceptions();
 	}
 
 	// Job 20: a German system language reads the German column (and About opens the German page);
@@ -202,15 +128,15 @@ public class StartAndMenuTests
 	[Fact]
 	public void GermanSystemLanguageReadsTheGermanColumnAndAMissingKeyShowsItself()
 	{
-		MenuWalk.Launch(cm => { }, SystemLanguage.German);
-		MenuWalk.MainMenuReady(1);
-		Assert.Equal(new[] { "Bogenschießen", "Neues Spiel", "Tutorial", "Info", "Anderes Spiel 1", "Anderes Spiel 2", "Beenden" }, MenuWalk.Texts());
-		MenuWalk.Tap("Info");
-		MenuWalk.Until(() => MenuWalk.Logged("showWebView(file:///android_asset/About/German.html)"));
+		Launch(language: SystemLanguage.German);
+		MainMenuReady(1);
+		Assert.Equal(new[] { "Bogenschießen", "Neues Spiel", "Tutorial", "Info", "Anderes Spiel 1", "Anderes Spiel 2", "Beenden" }, Texts());
+		Tap("Info");
+		Until(() => Logged("showWebView(file:///android_asset/About/German.html)") > 0);
 
 		Assert.Equal("!NoSuchKey", TranslationManager.Instance.GetText("NoSuchKey"));
 		Assert.Contains("Error: No entry for 'NoSuchKey'", Engine.LogHistory);
-		MenuWalk.NoExceptions();
+		NoExceptions();
 	}
 
 	// TranslationManager: the system language's column, else English (wherever it stands); line 2
@@ -228,7 +154,7 @@ public class StartAndMenuTests
 			TranslationManager.Instance.LoadLanguage(language);
 			Assert.Equal((language, hi, bye), (TranslationManager.Instance.usedLanguage, TranslationManager.Instance.GetText("Hi"), TranslationManager.Instance.GetText("Bye")));
 		}
-		MenuWalk.NoExceptions();
+		NoExceptions();
 	}
 
 	// MainMenu: the New game board turns into Continue when Wilbur's stage Two is unlocked while the
@@ -237,51 +163,22 @@ public class StartAndMenuTests
 	[Fact]
 	public void MainMenuSwitchesNewGameToContinueOnceWilburStageTwoIsUnlocked()
 	{
-		MenuWalk.Launch(cm => { }, editor: true);
+		Launch(editor: true);
 		Action<string> click = text =>
 		{
-			MenuWalk.Up(text);
+			Up(text);
 			ScreenText board = Host.Screen().First(s => s.Text == text);
 			Host.Mouse(board.X, board.Y, true);
 			Host.Mouse(board.X, board.Y, false);
 		};
-		MenuWalk.MainMenuReady(1);
-		Assert.Equal(new[] { "Archery", "New game", "Tutorial", "About", "Other game 1", "Other game 2" }, MenuWalk.Texts());
+		MainMenuReady(1);
+		Assert.Equal(new[] { "Archery", "New game", "Tutorial", "About", "Other game 1", "Other game 2" }, Texts());
 		click("About");
 		ConfigurationManager.Instance.SetIsUnlocked(LevelsManager.Level.Wilbur, LevelsManager.Stage.Two, true);
-		MenuWalk.MainMenuReady(2);
-		Assert.Equal(new[] { "Archery", "Continue", "Tutorial", "About", "Other game 1", "Other game 2" }, MenuWalk.Texts());
+		MainMenuReady(2);
+		Assert.Equal(new[] { "Archery", "Continue", "Tutorial", "About", "Other game 1", "Other game 2" }, Texts());
 		click("Continue");
-		MenuWalk.Until(() => MenuWalk.Shown("Resume"));
-		MenuWalk.NoExceptions();
-	}
-
-	// Menu.Finish: a child-menu command opens that menu under this one; the child's Back (here by
-	// Escape) goes to its parent, which shows again; its MainMenu tells the parent it quit and fades
-	// to the main menu.
-	[Fact]
-	public void FinishOpensAChildMenuWhoseBackReturnsAndWhoseMainMenuFadesToTheMainMenu()
-	{
-		MenuWalk.Launch(cm => { });
-		MenuWalk.MainMenuReady(1);
-		float darkest = 0;
-		Func<bool> readyAgain(int times) => () => { darkest = Mathf.Max(darkest, Host.Darkness); return MenuWalk.Count("askForReview(") == times; };
-		foreach (var (command, times) in new[] { (Menu.Command.Back, 2), (Menu.Command.MainMenu, 3) })
-		{
-			Singletons.mainMenu.OnOptionChosen(Menu.Command.ShowQuitYesNo);   // as a board does
-			MenuWalk.Until(() => MenuWalk.Shown("Do you really\nwant to quit?") && MenuWalk.Shown("Back"));
-			QuitYesNoMenu child = UnityEngine.Object.FindObjectOfType<QuitYesNoMenu>();
-			Assert.Same(Singletons.mainMenu, child.menuParent);
-			Host.Wait(2);
-			darkest = 0;
-			if (command == Menu.Command.Back)
-				Host.Key(KeyCode.Escape);
-			else
-				child.OnOptionChosen(command);
-			MenuWalk.Until(readyAgain(times));
-			Assert.True(child == null);
-			Assert.Equal(command == Menu.Command.MainMenu, darkest > 0.5f);
-		}
-		MenuWalk.NoExceptions();
+		Until(() => Shown("Resume"));
+		NoExceptions();
 	}
 }

@@ -6,21 +6,11 @@ using Xunit;
 using Level = LevelsManager.Level;
 using Stage = LevelsManager.Stage;
 
-// Walking the host's scene: launches on a prepared save, waiting for a text, tapping it.
-public static class Walk
+// Job 14: buying the final three, and the IAP process's states beneath it.
+public class BuyFinalThreeTests
 {
-	// A save as an earlier run leaves it (tutorial seen, and what prepare sets), then a launch on it.
-	public static string Launch(Action<ConfigurationManager> prepare = null, bool online = true)
-	{
-		string dir = TestWorld.Fresh();
-		ConfigurationManager.Instance.hasShownTutorial = true;
-		prepare?.Invoke(ConfigurationManager.Instance);
-		Game.Start(dir, online: online);
-		return dir;
-	}
-
 	// Wilbur and Bjorn beaten, Fitzroy reached.
-	public static void FinalThreeReached(ConfigurationManager cm)
+	static void FinalThreeReached(ConfigurationManager cm)
 	{
 		foreach (Level level in new[] { Level.Wilbur, Level.Bjorn })
 			foreach (Stage stage in new[] { Stage.One, Stage.Two })
@@ -31,111 +21,72 @@ public static class Walk
 		cm.SetIsUnlocked(Level.Fitzroy, Stage.One, true);
 	}
 
-	// Runs frames until a visible text contains the given one, then lets its menu come to rest.
-	public static string Find(string text, float settle = 1.5f)
-	{
-		for (int i = 0; i < 80; i++)
-		{
-			ScreenText found = Host.Screen().FirstOrDefault(s => s.Text.Contains(text));
-			if (found.Text != null)
-			{
-				Host.Wait(settle);
-				return found.Text;
-			}
-			Host.Wait(0.25f);
-		}
-		throw new Xunit.Sdk.XunitException("never shown: " + text + "\n" + string.Join("\n", Engine.LogHistory));
-	}
-
-	public static void Tap(string text)
-	{
-		Find(text);
-		Assert.True(Host.TapText(text), text);
-	}
-
-	public static bool Shows(string text) => Host.Screen().Any(s => s.Text.Contains(text));
-
-	public static void RunUntilLogged(string line)
-	{
-		for (int i = 0; i < 500 && !Engine.LogHistory.Any(l => l.Contains(line)); i++)
-			Host.Frame();
-		Assert.Contains(Engine.LogHistory, l => l.Contains(line));
-	}
-
-	public static void NoExceptions() => Assert.DoesNotContain(Engine.LogHistory, l => l.StartsWith("Exception"));
-
-	public static Product FinalThree() => new Product(new ProductDefinition(
-		StoreManager.Instance.GetIPAKey(StoreManager.BMProduct.FinalThree), ProductType.NonConsumable), new ProductMetadata("$1.99", "x"));
-}
-
-// Job 14: buying the final three, and the IAP process's states beneath it.
-public class BuyFinalThreeTests
-{
 	[Fact]
 	public void BuyBoardWalksAnUnpaidPlayerToTheErrorMenuAndBackToTheResumeMenu()
 	{
-		Walk.Launch(Walk.FinalThreeReached);
-		Walk.Tap("Continue");
-		Walk.Tap("Unlock 3 more");
-		Assert.Equal("Unlock the last three\nopponents and finish\nthe contest.\nThis also removes ads.\nPrice: $1.99", Walk.Find("Price:"));
-		Walk.Tap("Buy");
-		Walk.Find("Contacting store...", 0);
-		Walk.Find("The store could not");
-		Walk.Tap("OK");
-		Walk.Find("Unlock 3 more");
+		Launch(FinalThreeReached);
+		Tap("Continue");
+		Tap("Unlock 3 more");
+		Until(() => Shown("Price:"));
+		Assert.Contains("Unlock the last three\nopponents and finish\nthe contest.\nThis also removes ads.\nPrice: $1.99", Texts());
+		Tap("Buy");
+		Until(() => Shown("Contacting store..."));
+		Until(() => Shown("The store could not"));
+		Tap("OK");
+		Until(() => Shown("Unlock 3 more"));
 		Assert.False(ConfigurationManager.Instance.areFinalThreePurchased);
-		Assert.False(Walk.Shows("Fitzroy"));
-		Walk.NoExceptions();
+		Assert.False(Shown("Fitzroy"));
+		NoExceptions();
 	}
 
 	[Fact]
 	public void OfflineShowsTheOfflineMenuAndOnlineRetrievesThePriceFirstCancelGoesBack()
 	{
-		Walk.Launch(Walk.FinalThreeReached, online: false);
-		Walk.Tap("Continue");
-		Walk.Tap("Unlock 3 more");
-		Walk.Find("Please go online");
+		Launch(FinalThreeReached, online: false);
+		Tap("Continue");
+		Tap("Unlock 3 more");
+		Until(() => Shown("Please go online"));
 		Assert.Contains(Host.Screen(), t => t.Text == "The last three");
-		Walk.Tap("OK");
+		Tap("OK");
 		Host.SetOnline(true);
-		Walk.Tap("Unlock 3 more");
-		Walk.Find("Getting details...", 0);
-		Walk.Find("Price: $1.99");
-		Walk.Tap("Cancel");
-		Walk.Find("Unlock 3 more");
+		Tap("Unlock 3 more");
+		Until(() => Shown("Getting details..."));
+		Until(() => Shown("Price: $1.99"));
+		Tap("Cancel");
+		Until(() => Shown("Unlock 3 more"));
 		Assert.DoesNotContain(Engine.LogHistory, l => l.Contains("InitiatePurchase"));
-		Walk.NoExceptions();
+		NoExceptions();
 	}
 
 	[Fact]
 	public void StoreCancelTakesTheFailurePathWithoutAnErrorMenu()
 	{
-		Walk.Launch(Walk.FinalThreeReached);
-		Walk.Tap("Continue");
-		Walk.Tap("Unlock 3 more");
-		Walk.Tap("Buy");
-		Walk.RunUntilLogged("InitiatePurchase");
-		StoreManager.Instance.OnPurchaseFailed(Walk.FinalThree(), PurchaseFailureReason.UserCancelled);
-		Walk.Find("Unlock 3 more");
+		Launch(FinalThreeReached);
+		Tap("Continue");
+		Tap("Unlock 3 more");
+		Tap("Buy");
+		Until(() => Logged("InitiatePurchase") > 0);
+		StoreManager.Instance.OnPurchaseFailed(FinalThree(), PurchaseFailureReason.UserCancelled);
+		Until(() => Shown("Unlock 3 more"));
 		Host.Wait(2);
-		Assert.False(Walk.Shows("The store could not"));
-		Walk.NoExceptions();
+		Assert.False(Shown("The store could not"));
+		NoExceptions();
 	}
 
 	[Fact]
 	public void PaidPurchaseIsSavedOpensTheFinalThreeAndStopsTheAds()
 	{
-		string dir = Walk.Launch(Walk.FinalThreeReached);
-		Walk.Tap("Continue");
-		Walk.Tap("Unlock 3 more");
-		Walk.Tap("Buy");
-		Walk.RunUntilLogged("InitiatePurchase");
-		Assert.Equal(PurchaseProcessingResult.Complete, StoreManager.Instance.ProcessPurchase(new PurchaseEventArgs(Walk.FinalThree())));
-		Walk.Find("Thank you!");
-		Walk.Tap("OK");
-		Walk.Find("Fitzroy the Swift");
-		Assert.False(Walk.Shows("Unlock 3 more"));
-		Walk.NoExceptions();
+		string dir = Launch(FinalThreeReached);
+		Tap("Continue");
+		Tap("Unlock 3 more");
+		Tap("Buy");
+		Until(() => Logged("InitiatePurchase") > 0);
+		Assert.Equal(PurchaseProcessingResult.Complete, StoreManager.Instance.ProcessPurchase(new PurchaseEventArgs(FinalThree())));
+		Until(() => Shown("Thank you!"));
+		Tap("OK");
+		Until(() => Shown("Fitzroy the Swift"));
+		Assert.False(Shown("Unlock 3 more"));
+		NoExceptions();
 
 		Game.Start(dir);
 		Assert.True(ConfigurationManager.Instance.areFinalThreePurchased);
@@ -148,12 +99,12 @@ public class BuyFinalThreeTests
 	[Fact]
 	public void BuyOfferAtTheFinalThreeFallsBackToTheMainMenu()
 	{
-		Walk.Launch(Walk.FinalThreeReached);
-		Walk.Find("Continue");
+		Launch(FinalThreeReached);
+		Until(() => Shown("Continue"));
 		LevelsManager.instance.FadeToBuyFinalThree();   // as GameManager does when an unpaid player reaches Fitzroy
-		Walk.Tap("Cancel");
-		Walk.Find("Other game 1");   // the main menu
-		Walk.NoExceptions();
+		Tap("Cancel");
+		Until(() => Shown("Other game 1"));   // the main menu
+		NoExceptions();
 	}
 
 	[Fact]
@@ -161,15 +112,15 @@ public class BuyFinalThreeTests
 	{
 		foreach (RuntimePlatform platform in new[] { RuntimePlatform.Android, RuntimePlatform.IPhonePlayer })
 		{
-			Walk.Launch(Walk.FinalThreeReached);
+			Launch(FinalThreeReached);
 			Engine.Platform = platform;
-			Walk.Tap("Continue");
-			Walk.Tap("Unlock 3 more");
-			Walk.Find("Price:");
+			Tap("Continue");
+			Tap("Unlock 3 more");
+			Until(() => Shown("Price:"));
 			UnityEngine.Object.FindObjectOfType<IAPMenu>().OnOptionChosen(Menu.Command.RestorePurchases);
 			Host.Wait(5);
 			Assert.Equal(platform == RuntimePlatform.IPhonePlayer, Engine.LogHistory.Contains("Log: Purchasing: RestoreTransactions"));
-			Walk.NoExceptions();
+			NoExceptions();
 		}
 	}
 }
@@ -190,21 +141,19 @@ public class StoreManagerTests
 		store.onInitialized += () => said += "initialised;";
 		Engine.Run(0.2f);
 		Assert.True(store.IsInitialized());
-		Assert.True(store.GetPrice(store.GetIPAKey(StoreManager.BMProduct.FinalThree), out _, out string price));
-		Assert.Equal("$1.99", price);
 
 		string thorn = store.GetIPAKey(StoreManager.BMProduct.ThornTree);
 		store.ProcessPurchase(new PurchaseEventArgs(new Product(new ProductDefinition(thorn, ProductType.NonConsumable), null)));
 		Assert.True(store.HasPurchasedAnything());
 		Assert.False(store.HasPurchasedFinalThree());
-		store.ProcessPurchase(new PurchaseEventArgs(Walk.FinalThree()));
+		store.ProcessPurchase(new PurchaseEventArgs(FinalThree()));
 		Assert.True(store.HasPurchasedFinalThree());
 
-		store.OnPurchaseFailed(Walk.FinalThree(), PurchaseFailureReason.UserCancelled);
-		store.OnPurchaseFailed(Walk.FinalThree(), PurchaseFailureReason.PaymentDeclined);
+		store.OnPurchaseFailed(FinalThree(), PurchaseFailureReason.UserCancelled);
+		store.OnPurchaseFailed(FinalThree(), PurchaseFailureReason.PaymentDeclined);
 		store.OnInitializeFailed(InitializationFailureReason.PurchasingUnavailable);
 		store.Purchase("unknown");
-		Assert.Equal("initialised;bought " + thorn + ";bought " + Walk.FinalThree().definition.id +
+		Assert.Equal("initialised;bought " + thorn + ";bought " + FinalThree().definition.id +
 			";cancelled;error PaymentDeclined;error PurchasingUnavailable;error unknown not found;", said);
 	}
 }

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -9,25 +7,15 @@ using Xunit;
 // deer (injured, killed), the boar, the goat, then Wilbur on the first pass or the main menu later.
 public class TutorialTests
 {
-	static string T(string key) => Play.T(key);
-
 	static Animal Deer => Play.Target("Target_Deer_A");
 	static Animal Boar => Play.Target("Target_Boar");
 	static Animal Goat => Play.Target("Target_Goat");
 
-	// Taps the OK board of the menu on screen once it has slid in.
-	static void TapOk()
-	{
-		Play.Until(() => Play.Shown("OK"));
-		Host.Wait(1.5f);
-		Assert.True(Host.TapText("OK"));
-	}
-
 	// OK, then until the game runs on, the bow may be taken and the boards have moved into sight.
 	static void OkAndPlay()
 	{
-		TapOk();
-		Play.Until(() => !Singletons.gameManager.isPaused && !Singletons.guiManager.areControlsFrozen);
+		Tap("OK");
+		Until(() => !Singletons.gameManager.isPaused && !Singletons.guiManager.areControlsFrozen);
 		Host.Wait(0.1f);
 	}
 
@@ -59,30 +47,23 @@ public class TutorialTests
 	// menu's Tutorial board, until the deer may be shot.
 	static void TutorialFromTheMainMenu(bool startedWilbur)
 	{
-		string dir = Path.Combine(Path.GetTempPath(), "archery-tests", Guid.NewGuid().ToString("N"));
-		Game.Start(dir);
-		ConfigurationManager cm = ConfigurationManager.Instance;
-		cm.hasShownTutorial = cm.askedHandedness = true;
-		cm.hasStartedToPlayWilbur = startedWilbur;
-		Game.Start(dir);
-		Play.Until(() => Play.Shown(T("Tutorial")));
-		Host.Wait(1);
-		Assert.True(Host.TapText(T("Tutorial")));
-		Play.Until(() => Play.Shown(T("HowToShoot")));
-		TapOk();
-		Play.Until(() => Play.Shown(T("ShootTheDeer")));
+		Launch(cm => cm.hasStartedToPlayWilbur = startedWilbur);
+		Tap(T("Tutorial"));
+		Until(() => Shown(T("HowToShoot")));
+		Tap("OK");
+		Until(() => Shown(T("ShootTheDeer")));
 		OkAndPlay();
 	}
 
 	[Fact]
 	public void FirstStartPlaysTheVideoThenDeerBoarAndGoatAndLoadsWilburStageOne()
 	{
-		string dir = Path.Combine(Path.GetTempPath(), "archery-tests", Guid.NewGuid().ToString("N"));
+		string dir = Fresh();
 		Game.Start(dir);
-		Play.Until(() => Play.Shown(T("RightHanded")));
+		Until(() => Shown(T("RightHanded")));
 		Host.Wait(1);
 		Assert.True(Host.TapText(T("RightHanded")));
-		Play.Until(() => Play.Shown(T("HowToShoot")));
+		Until(() => Shown(T("HowToShoot")));
 
 		Material video = UnityEngine.Object.FindObjectOfType<VideoMenuBoard>().transform.Find("VideoScreen").GetComponent<Renderer>().material;
 		var textures = new HashSet<string>();
@@ -95,15 +76,15 @@ public class TutorialTests
 		Assert.Equal(new[] { "Shooting1", "Shooting2", "Shooting3" }, textures.OrderBy(n => n));   // right-handed
 		Assert.Equal(16, frames.Count);   // a 4 x 4 grid of frames in each
 
-		TapOk();
-		Play.Until(() => Play.Shown(T("ShootTheDeer")));
+		Tap("OK");
+		Until(() => Shown(T("ShootTheDeer")));
 		OkAndPlay();
 		Shoot(Deer, 120);
-		Play.Until(() => Play.Shown(T("YouHitIt!")));
+		Until(() => Shown(T("YouHitIt!")));
 		Assert.InRange(Deer.currentHitPoints, 1, 89);
 		OkAndPlay();
 		Shoot(Deer, 150);
-		Play.Until(() => Play.Shown(T("WellDone!")));
+		Until(() => Shown(T("WellDone!")));
 
 		OkAndPlay();
 		float pitch = CameraManager.Instance.MainCamera.transform.eulerAngles.x;
@@ -111,26 +92,26 @@ public class TutorialTests
 		Assert.Equal(-50, Mathf.DeltaAngle(0, view.y), 1);
 		Assert.Equal(pitch, view.x, 1);
 		Shoot(Boar, 150);
-		Play.Until(() => Play.Shown(T("Excellent!")));
+		Until(() => Shown(T("Excellent!")));
 
 		OkAndPlay();
 		view = Tilt(0.5f);   // the goat's step turns right and up
 		Assert.Equal(50, Mathf.DeltaAngle(0, view.y), 1);
 		Assert.True(Mathf.DeltaAngle(pitch, view.x) < -5);
 		Shoot(Goat, 150);
-		Play.Until(() => Play.Shown(T("Congrats!")));
+		Until(() => Shown(T("Congrats!")));
 
 		Assert.False(ConfigurationManager.Instance.hasStartedToPlayWilbur);
-		TapOk();
-		Play.Until(() => Play.Shown(T("WilburTheNovice")));
-		Play.Until(() => GameObject.Find("Target_Fox System") != null);
+		Tap("OK");
+		Until(() => Shown(T("WilburTheNovice")));
+		Until(() => GameObject.Find("Target_Fox System") != null);
 		Assert.Equal(LevelsManager.Level.Wilbur, LevelsManager.instance.level);
 		Assert.Equal(LevelsManager.Stage.One, LevelsManager.instance.stage);
 		Assert.Null(UnityEngine.Object.FindObjectOfType<TutorialProcess>());
-		Assert.Empty(Play.Exceptions());
+		NoExceptions();
 
 		Game.Start(dir);   // the save remembers: the next start shows the main menu
-		Play.Until(() => Play.Shown(T("Tutorial")));
+		Until(() => Shown(T("Tutorial")));
 		Assert.True(ConfigurationManager.Instance.hasShownTutorial && ConfigurationManager.Instance.hasStartedToPlayWilbur);
 	}
 
@@ -140,16 +121,16 @@ public class TutorialTests
 		TutorialFromTheMainMenu(startedWilbur: false);
 		Deer.OnDirectArrowHit(new RaycastHit { point = Deer.GetTargetPoint() }, 30, Vector3.forward, ArcherPlayer.instance, out _);
 		Host.Wait(1);
-		Assert.False(Play.Shown(T("YouHitIt!")));
+		Assert.False(Shown(T("YouHitIt!")));
 		ArcherPlayer.instance.OnArrowCameraReturned();
-		Play.Until(() => Play.Shown(T("YouHitIt!")));
+		Until(() => Shown(T("YouHitIt!")));
 		OkAndPlay();
 
 		Hit(Deer, 30);   // injured again: no menu, the player keeps shooting
 		Host.Wait(2);
-		Assert.False(Play.Shown("OK"));
+		Assert.False(Shown("OK"));
 		Hit(Deer, 30);
-		Play.Until(() => Play.Shown(T("WellDone!")));
+		Until(() => Shown(T("WellDone!")));
 	}
 
 	[Fact]
@@ -158,23 +139,23 @@ public class TutorialTests
 		TutorialFromTheMainMenu(startedWilbur: true);
 		Hit(Boar, 10);   // the boar in the deer's step
 		Host.Wait(2);
-		Assert.False(Play.Shown("OK"));
+		Assert.False(Shown("OK"));
 		Hit(Deer, 100);   // killed at once: no injured menu
-		Play.Until(() => Play.Shown(T("WellDone!")));
+		Until(() => Shown(T("WellDone!")));
 		OkAndPlay();
 		Hit(Boar, 100);
-		Play.Until(() => Play.Shown(T("Excellent!")));
+		Until(() => Shown(T("Excellent!")));
 		OkAndPlay();
 		Hit(Goat, 10);   // an injury does not end the goat's step
 		Host.Wait(2);
-		Assert.False(Play.Shown("OK"));
+		Assert.False(Shown("OK"));
 		Hit(Goat, 100);
-		Play.Until(() => Play.Shown(T("Congrats!")));
-		TapOk();
+		Until(() => Shown(T("Congrats!")));
+		Tap("OK");
 
-		Play.Until(() => Play.Shown(T("NewGame")));
+		Until(() => Shown(T("NewGame")));
 		Assert.Equal(LevelsManager.Level.Tutorial, LevelsManager.instance.level);
 		Assert.Null(GameObject.Find("Target_Deer_A System"));
-		Assert.Empty(Play.Exceptions());
+		NoExceptions();
 	}
 }
