@@ -83,7 +83,6 @@ public static class ES2
 
 	private static void ParsePath(string path, out string file, out string tag)
 	{
-		if (string.IsNullOrEmpty(path)) throw new ArgumentException("ES2: empty path");
 		int q = path.IndexOf("?tag=", StringComparison.Ordinal);
 		file = q < 0 ? path : path.Substring(0, q);
 		tag = q < 0 ? null : path.Substring(q + 5);
@@ -100,7 +99,6 @@ public static class ES2
 		{
 			int headerSize = Magic.Length + SaltSize + IvSize;
 			if (data.Length < headerSize) throw new InvalidDataException("ES2: '" + file + "' is damaged.");
-			if (settings.encryptionPassword == null) throw new InvalidOperationException("ES2: '" + file + "' is encrypted and no encryptionPassword was given.");
 			salt = new byte[SaltSize];
 			byte[] iv = new byte[IvSize];
 			Buffer.BlockCopy(data, Magic.Length, salt, 0, SaltSize);
@@ -134,7 +132,6 @@ public static class ES2
 		byte[] data = text;
 		if (settings.encrypt)
 		{
-			if (settings.encryptionPassword == null) throw new InvalidOperationException("ES2: encrypt is set but no encryptionPassword was given.");
 			salt = salt ?? RandomNumberGenerator.GetBytes(SaltSize);
 			byte[] iv = RandomNumberGenerator.GetBytes(IvSize);
 			byte[] cipher;

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore }
 
     public struct RaycastHit
     {
@@ -20,11 +20,9 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public static bool queriesHitTriggers = true;
-
         static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
-        static Physics() => Engine.Resetting += () => { touching.Clear(); queriesHitTriggers = true; };
+        static Physics() => Engine.Resetting += touching.Clear;
 
         static IEnumerable<Collider> Live() =>
             Object.FindObjectsOfType<Collider>().Where(c => c.enabled && c.gameObject.activeInHierarchy);
@@ -35,8 +33,7 @@ namespace UnityEngine
             hitInfo = default;
             direction = direction.normalized;
             if (direction == Vector3.zero) return false;
-            bool triggers = queryTriggerInteraction == QueryTriggerInteraction.Collide
-                || queryTriggerInteraction == QueryTriggerInteraction.UseGlobal && queriesHitTriggers;
+            bool triggers = queryTriggerInteraction != QueryTriggerInteraction.Ignore;
             bool found = false;
             foreach (Collider c in Live())
             {

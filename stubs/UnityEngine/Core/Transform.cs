@@ -148,22 +148,13 @@ namespace UnityEngine
             if (f.sqrMagnitude > 1e-12f) rotation = Quaternion.LookRotation(f, worldUp);
         }
 
-        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
+        public void Rotate(Vector3 eulers) => localRotation = localRot * Quaternion.Euler(eulers);
 
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotation = localRot * q;
-            else rotation = q * rotation;
-        }
+        public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle));
 
-        public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
-
-        public void Rotate(Vector3 axis, float angle, Space relativeTo)
-        {
-            Vector3 worldAxis = relativeTo == Space.Self ? TransformDirection(axis) : axis;
-            rotation = Quaternion.AngleAxis(angle, worldAxis) * rotation;
-        }
+        // Space.Self, the only space: the axis is this transform's own.
+        public void Rotate(Vector3 axis, float angle, Space relativeTo) =>
+            rotation = Quaternion.AngleAxis(angle, TransformDirection(axis)) * rotation;
 
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {
