@@ -1,9 +1,10 @@
 // Easy Save 2: a small working replacement. Values are kept by "file?tag=name" in a JSON file of
-// tags; with settings.encrypt the whole file is AES-encrypted with a key derived (PBKDF2, random
-// salt kept in the file) from the password, and a file without that encryption is refused.
+// tags; with settings.encrypt the whole file is AES-encrypted with a key made (SHA-256) from the
+// password, and a file without that encryption is refused.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -23,11 +24,7 @@ public static class ES2
 {
 	private const string UntaggedKey = "";
 	private static readonly byte[] Magic = Encoding.ASCII.GetBytes("ES2AES1\n");
-	private const int SaltSize = 16;
 	private const int IvSize = 16;
-	private const int Iterations = 20000;
-	// The game saves every value on each change; deriving the key for each would take about a second.
-	private static readonly Dictionary<string, byte[]> keyCache = new Dictionary<string, byte[]>();
 	private static readonly JsonSerializerOptions jsonOptions = new JsonSerializerOptions
 	{
 		IncludeFields = true,
@@ -42,23 +39,15 @@ public static class ES2
 	public static void Save<T>(T value, string path, ES2Settings settings)
 	{
 		ParsePath(path, out string file, out string tag);
-		byte[] salt = null;
-		JsonObject root;
-		if (tag != null && File.Exists(file)) root = Read(file, settings, out salt);
-		else
-		{
-			root = new JsonObject();
-			salt = ExistingSalt(file);
-		}
+		JsonObject root = tag != null && File.Exists(file) ? Read(file, settings) : new JsonObject();
 		root[tag ?? UntaggedKey] = JsonSerializer.SerializeToNode(value, jsonOptions);
-		Write(file, root, settings, salt);
+		Write(file, root, settings);
 	}
 
 	public static T Load<T>(string path, ES2Settings settings)
 	{
 		ParsePath(path, out string file, out string tag);
-		if (!File.Exists(file)) throw new FileNotFoundException("ES2: cannot load '" + path + "': the file does not exist.", file);
-		JsonObject root = Read(file, settings, out _);
+		JsonObject root = Read(file, settings);
 		string key = tag ?? UntaggedKey;
 		if (!root.TryGetPropertyValue(key, out JsonNode node))
 		{
@@ -66,14 +55,7 @@ public static class ES2
 				? "ES2: '" + file + "' holds no untagged value."
 				: "ES2: tag '" + tag + "' does not exist in '" + file + "'.");
 		}
-		try
-		{
-			return node == null ? default(T) : node.Deserialize<T>(jsonOptions);
-		}
-		catch (JsonException e)
-		{
-			throw new InvalidDataException("ES2: '" + path + "' does not hold a " + typeof(T).Name + ".", e);
-		}
+		return node == null ? default(T) : node.Deserialize<T>(jsonOptions);
 	}
 
 	public static Dictionary<TKey, TValue> LoadDictionary<TKey, TValue>(string path, ES2Settings settings)
@@ -88,27 +70,20 @@ public static class ES2
 		tag = q < 0 ? null : path.Substring(q + 5);
 	}
 
-	private static JsonObject Read(string file, ES2Settings settings, out byte[] salt)
+	private static JsonObject Read(string file, ES2Settings settings)
 	{
-		byte[] data = File.ReadAllBytes(file);
-		salt = null;
-		byte[] text = data;
-		if (!StartsWithMagic(data) && settings.encrypt)   // not encrypted with the password
-			throw new InvalidDataException("ES2: cannot decrypt '" + file + "' (wrong password or damaged file).");
-		if (StartsWithMagic(data))
+		byte[] text = File.ReadAllBytes(file);
+		if (settings.encrypt)
 		{
-			int headerSize = Magic.Length + SaltSize + IvSize;
-			if (data.Length < headerSize) throw new InvalidDataException("ES2: '" + file + "' is damaged.");
-			salt = new byte[SaltSize];
-			byte[] iv = new byte[IvSize];
-			Buffer.BlockCopy(data, Magic.Length, salt, 0, SaltSize);
-			Buffer.BlockCopy(data, Magic.Length + SaltSize, iv, 0, IvSize);
+			// A file not encrypted with the password is refused as one with the wrong password.
 			try
 			{
+				if (text.Length < Magic.Length + IvSize || !text.AsSpan(0, Magic.Length).SequenceEqual(Magic))
+					throw new CryptographicException();
 				using (Aes aes = Aes.Create())
 				{
-					aes.Key = DeriveKey(settings.encryptionPassword, salt);
-					text = aes.DecryptCbc(new ReadOnlySpan<byte>(data, headerSize, data.Length - headerSize), iv);
+					aes.Key = Key(settings.encryptionPassword);
+					text = aes.DecryptCbc(text.AsSpan(Magic.Length + IvSize), text.AsSpan(Magic.Length, IvSize));
 				}
 			}
 			catch (CryptographicException e)
@@ -118,7 +93,7 @@ public static class ES2
 		}
 		try
 		{
-			return JsonNode.Parse(text) as JsonObject ?? throw new InvalidDataException("ES2: '" + file + "' is not a save file.");
+			return JsonNode.Parse(text).AsObject();
 		}
 		catch (JsonException e)
 		{
@@ -126,62 +101,23 @@ public static class ES2
 		}
 	}
 
-	private static void Write(string file, JsonObject root, ES2Settings settings, byte[] salt)
+	private static void Write(string file, JsonObject root, ES2Settings settings)
 	{
-		byte[] text = Encoding.UTF8.GetBytes(root.ToJsonString(jsonOptions));
-		byte[] data = text;
+		byte[] data = Encoding.UTF8.GetBytes(root.ToJsonString(jsonOptions));
 		if (settings.encrypt)
 		{
-			salt = salt ?? RandomNumberGenerator.GetBytes(SaltSize);
 			byte[] iv = RandomNumberGenerator.GetBytes(IvSize);
-			byte[] cipher;
 			using (Aes aes = Aes.Create())
 			{
-				aes.Key = DeriveKey(settings.encryptionPassword, salt);
-				cipher = aes.EncryptCbc(text, iv);
+				aes.Key = Key(settings.encryptionPassword);
+				data = Magic.Concat(iv).Concat(aes.EncryptCbc(data, iv)).ToArray();
 			}
-			data = new byte[Magic.Length + SaltSize + IvSize + cipher.Length];
-			Buffer.BlockCopy(Magic, 0, data, 0, Magic.Length);
-			Buffer.BlockCopy(salt, 0, data, Magic.Length, SaltSize);
-			Buffer.BlockCopy(iv, 0, data, Magic.Length + SaltSize, IvSize);
-			Buffer.BlockCopy(cipher, 0, data, Magic.Length + SaltSize + IvSize, cipher.Length);
 		}
-		string dir = Path.GetDirectoryName(Path.GetFullPath(file));
-		if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
 		File.WriteAllBytes(file, data);
 	}
 
-	private static byte[] ExistingSalt(string file)
+	private static byte[] Key(string password)
 	{
-		if (!File.Exists(file)) return null;
-		byte[] head = new byte[Magic.Length + SaltSize];
-		using (FileStream stream = File.OpenRead(file))
-		{
-			if (stream.Read(head, 0, head.Length) < head.Length || !StartsWithMagic(head)) return null;
-		}
-		byte[] salt = new byte[SaltSize];
-		Buffer.BlockCopy(head, Magic.Length, salt, 0, SaltSize);
-		return salt;
-	}
-
-	private static bool StartsWithMagic(byte[] data)
-	{
-		if (data.Length < Magic.Length) return false;
-		for (int i = 0; i < Magic.Length; i++)
-		{
-			if (data[i] != Magic[i]) return false;
-		}
-		return true;
-	}
-
-	private static byte[] DeriveKey(string password, byte[] salt)
-	{
-		string cacheKey = password + "\n" + Convert.ToBase64String(salt);
-		if (!keyCache.TryGetValue(cacheKey, out byte[] key))
-		{
-			key = Rfc2898DeriveBytes.Pbkdf2(password, salt, Iterations, HashAlgorithmName.SHA256, 32);
-			keyCache[cacheKey] = key;
-		}
-		return key;
+		return SHA256.HashData(Encoding.UTF8.GetBytes(password));
 	}
 }

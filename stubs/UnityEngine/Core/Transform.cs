@@ -71,22 +71,11 @@ namespace UnityEngine
             for (int i = 0; i < children.Count; i++) yield return children[i];
         }
 
-        public bool IsChildOf(Transform parent)
-        {
-            for (Transform t = this; t != null; t = t.parentT) if (t == parent) return true;
-            return false;
-        }
-
         public void SetParent(Transform parent) => SetParent(parent, true);
 
         public void SetParent(Transform parent, bool worldPositionStays)
         {
             if (parent == parentT) return;
-            if (parent != null && parent.IsChildOf(this))
-            {
-                Debug.LogError("SetParent: '" + name + "' cannot become a child of its own descendant '" + parent.name + "'");
-                return;
-            }
             Vector3 p = position, s = lossyScale;
             Quaternion r = rotation;
             if (parentT != null) Engine.RemoveRef(parentT.children, this);
