@@ -29,7 +29,9 @@ public static class Go
 {
 	private static readonly List<AbstractGoTween> tweens = new List<AbstractGoTween>();
 	private static GoKitRunner runner;
-	private static int lastFrame = -1;
+
+	// The engine started anew: earlier tweens belong to a world that is gone (and so does the runner).
+	static Go() => Engine.Resetting += tweens.Clear;
 
 	public static GoTween to(object target, float duration, GoTweenConfig config)
 	{
@@ -51,25 +53,11 @@ public static class Go
 
 	private static void EnsureRunner()
 	{
-		int frame = Time.frameCount;
-		if (frame < lastFrame)
-		{
-			// The engine was started anew: earlier tweens belong to a world that is gone.
-			tweens.Clear();
-			runner = null;
-		}
-		lastFrame = frame;
-		if (runner == null)
-		{
-			GameObject go = new GameObject("GoKit");
-			runner = go.AddComponent<GoKitRunner>();
-		}
+		if (runner == null) runner = new GameObject("GoKit").AddComponent<GoKitRunner>();
 	}
 
-	internal static void Tick(GoKitRunner from)
+	internal static void Tick()
 	{
-		if (!ReferenceEquals(from, runner)) return;
-		lastFrame = Math.Max(lastFrame, Time.frameCount);
 		float dt = Time.deltaTime;
 		AbstractGoTween[] snapshot = tweens.ToArray();
 		foreach (AbstractGoTween t in snapshot)
@@ -85,7 +73,7 @@ internal class GoKitRunner : MonoBehaviour
 {
 	private void Update()
 	{
-		Go.Tick(this);
+		Go.Tick();
 	}
 }
 

@@ -215,15 +215,11 @@ namespace UnityEngine.Purchasing
 			public Action action;
 		}
 
-		private static PurchasingRunner current;
-		private static int lastFrame = -1;
+		private static PurchasingRunner current;   // gone with the world when the engine is started anew
 		private readonly List<Pending> pending = new List<Pending>();
 
 		internal static void Later(Action action)
 		{
-			int frame = Time.frameCount;
-			if (frame < lastFrame) current = null; // the engine was started anew
-			lastFrame = frame;
 			if (current == null) current = new GameObject("Purchasing").AddComponent<PurchasingRunner>();
 			current.pending.Add(new Pending { framesLeft = DelayFrames, action = action });
 		}
