@@ -10,8 +10,6 @@ public static class SceneTest
 	public static void Near(Vector3 expected, Vector3 actual) =>
 		Assert.True(Vector3.Distance(expected, actual) < 1e-4f, $"expected {expected.x} {expected.y} {expected.z}, got {actual.x} {actual.y} {actual.z}");
 
-	public static void NoExceptions() => Assert.True(!Engine.LogHistory.Any(l => l.StartsWith("Exception")), string.Join("\n", Engine.LogHistory));
-
 	public static AudioClip Clip() => Resources.Load<AudioClip>("Sounds/BowDraw");
 
 	// A looping sound source, so that a Play shows in isPlaying for as long as the test looks.
@@ -80,7 +78,7 @@ public class SceneryTests
 		Assert.All(waterRenderer.materials, m => SceneTest.Near(new Vector2(0.98f * 0.3f, 0.98f * 0.1f), m.mainTextureOffset));
 		Assert.InRange(clouds.material.mainTextureOffset.magnitude, 1e-6f, 0.09f);
 		Assert.Equal(50 * 0.05f, sky.transform.localEulerAngles.z, 3);
-		SceneTest.NoExceptions();
+		NoExceptions();
 	}
 
 	[Fact]
@@ -122,7 +120,7 @@ public class SceneryTests
 		Assert.True(turnSound.IsPlaying());
 		Assert.InRange(vane.transform.Find("RoosterArrow").localEulerAngles.y, 179, 181);
 		Assert.Equal(360 - 9.6f * 5, cups.localEulerAngles.y, 1);
-		SceneTest.NoExceptions();
+		NoExceptions();
 	}
 
 	[Fact]
@@ -156,7 +154,7 @@ public class SceneryTests
 		camera.transform.position = new Vector3(0, 0, -11);
 		Engine.Step();
 		Assert.False(sound.enabled);
-		SceneTest.NoExceptions();
+		NoExceptions();
 	}
 
 	[Fact]
@@ -211,7 +209,7 @@ public class ObjectLifeTests
 		Engine.Run(0.1f);
 		Assert.False(arrow);
 		Assert.True(never);
-		SceneTest.NoExceptions();
+		NoExceptions();
 	}
 
 	[Fact]
@@ -289,7 +287,7 @@ public class TogglesAndCountersTests
 			Assert.Equal((shown ? "+" : "-") + "\tFogRings", buttons[0].GetComponent<GUIText>().text);
 		}
 		Assert.True(objects[1].activeSelf);
-		SceneTest.NoExceptions();
+		NoExceptions();
 	}
 
 	[Fact]
@@ -388,7 +386,7 @@ public class ArcherTests
 		Assert.True(releaseSound.IsPlaying());
 		Assert.Equal(0, bend.normalizedTime);
 		Assert.Equal(Vector3.zero, line.GetPosition(1));
-		SceneTest.NoExceptions();
+		NoExceptions();
 	}
 
 	[Fact]
@@ -418,6 +416,6 @@ public class ArcherTests
 		foreach (string message in new[] { "OnGrabArrowFromQuiver", "OnPulledUpArrow", "OnArrowLoaded", "ShowMenu", "PlaySoundbite" })
 			wrapper.SendMessage(message);
 		Assert.Equal(new[] { "grab", "pull", "load", "menu", "sound" }, events);
-		SceneTest.NoExceptions();
+		NoExceptions();
 	}
 }
