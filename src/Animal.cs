@@ -321,7 +321,7 @@ public class Animal : ArrowTarget
 
         // Only dead animals with a looping clip are checked; once within vibrateDelay (0.1) world
         // units of the position recorded in Awake, the clip is switched to play once.
-        if (state == State.Dead && _animation.wrapMode == WrapMode.Loop)
+        if (state == State.Dead && _animation != null && _animation.wrapMode == WrapMode.Loop)
         {
             if (Vector3.Distance(transform.position, startPosition) < vibrateDelay)
             {

@@ -108,6 +108,10 @@ public class AnimalFlipBoardTarget : Animal
     public override void Reset()
     {
         base.Reset();
+        if (flapTween != null)
+        {
+            flapTween.destroy();
+        }
         transform.localRotation = origLocalQ;
     }
 

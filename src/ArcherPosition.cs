@@ -96,6 +96,7 @@ public class ArcherPosition : MonoBehaviour
 	{
 		if ( state != EState.ZoomedIn && onComplete != null ) {
 			onComplete();
+			onComplete = null;
 		}
 		if ( isViewCentered )
 		{

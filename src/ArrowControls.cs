@@ -435,8 +435,6 @@ public class ArrowControls : MonoBehaviour
             
 			    wasCancelPressed = IsCancelPressed();
                 
-			    stateTime += Time.deltaTime;
-                
 			    arrowTop = _transform.position + arrowDirection * length;
                 
 			    bool cancel = Singletons.gameManager.CanCancelWatchCamera() && wasCancelPressed;

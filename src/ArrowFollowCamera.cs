@@ -166,9 +166,6 @@ public class ArrowFollowCamera : MonoBehaviour
 		switch (state) {
 			case State.WatchingMovingTarget:
 				WatchMovingTarget(deltaTime);
-				if (hitShakeIntensity > 0f) {
-					HitShake(deltaTime);
-				}
 				break;
 			case State.Following:
 				Move();

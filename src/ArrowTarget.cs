@@ -153,11 +153,11 @@ public abstract class ArrowTarget : MonoBehaviour {
         {
             if (archerIsPlayer)
             {
-                IngameMenu.instance.AddToAllyScore(baseScore);
+                IngameMenu.instance.AddToAllyScore(baseScore + distanceBonusScore + speedBonusScore);
             }
             else
             {
-                IngameMenu.instance.AddToOpponentScore(baseScore);
+                IngameMenu.instance.AddToOpponentScore(baseScore + distanceBonusScore + speedBonusScore);
             }
             yield break;
         }
@@ -310,8 +310,7 @@ public abstract class ArrowTarget : MonoBehaviour {
     }
 
     void UpdateVelocity(float deltaTime) {
-        deltaTime = Mathf.Min(0.02f, deltaTime);
-        if (Time.frameCount == frameCountOfLastVelocity) {
+        if (deltaTime <= 0f || Time.frameCount == frameCountOfLastVelocity) {
             return;
         }
 

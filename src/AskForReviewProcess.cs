@@ -26,7 +26,7 @@ public class AskForReviewProcess : MonoBehaviour, IMenuParent
 		
 		if (askForReviewMenu != null)
 		{
-			GameObject.Destroy(askForReviewMenu);
+			GameObject.Destroy(askForReviewMenu.gameObject);
 			askForReviewMenu = null;
 		}
 		
@@ -55,7 +55,7 @@ public class AskForReviewProcess : MonoBehaviour, IMenuParent
 		
 		if (askForReviewMenu != null)
 		{
-			GameObject.Destroy(askForReviewMenu);
+			GameObject.Destroy(askForReviewMenu.gameObject);
 			askForReviewMenu = null;
 		}
 	}

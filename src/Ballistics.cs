@@ -83,14 +83,17 @@ public class Ballistics
 	{
 		Vector3 predictedTargetPosition = PredictTargetPos(ownPosition, currentTargetPosition, previousTargetPosition, releaseSpeed, diffTime);
 		Vector3 forward = ComputeDirectionForStaticTarget(ownPosition, predictedTargetPosition, releaseSpeed);
+		if (forward == Vector3.zero) {
+			return forward;
+		}
 		float time = ComputeDuration(ownPosition, predictedTargetPosition, forward, releaseSpeed);
 		Vector3 windDisplacement = time * wind;
 		Vector3 viewTarget_ownPosition = predictedTargetPosition - ownPosition;
 		//the next line is the arrow's h-path, taking into account tgt position & wind
 		Vector3 x_path = viewTarget_ownPosition + windDisplacement;
 		float a = Mathf.Abs(Vector3.Angle(viewTarget_ownPosition, x_path));
-		float sign = Vector3.Cross(viewTarget_ownPosition, x_path).z < 0f ? a : -a;
-		//the arrow should be turned towards that path
+		float sign = Vector3.Cross(viewTarget_ownPosition, x_path).y < 0f ? a : -a;
+		//the arrow should be turned away from that path, against the wind
 		Quaternion rot = Quaternion.AngleAxis(sign, Vector3.up);
 		return rot * forward;
 	}

@@ -95,9 +95,9 @@ public class CenteredLookController : MonoBehaviour
 			}
 			else if (Input.GetMouseButton(2))
 			{
-				// The drag is clamped to one pixel either way, so with sensitivity 10 the axis
-				// reaches at most 0.1.
-				float diffX = Mathf.Clamp((Input.mousePosition - mousePositionWhenButtonDown).x, -1.0f, 1.0f);
+				// With sensitivity 10 each pixel of drag adds 0.1 to the axis, which is full at 10
+				// pixels.
+				float diffX = (Input.mousePosition - mousePositionWhenButtonDown).x;
 				axis = Mathf.Clamp(0.01f * kEditorSensitivity * diffX, -1.0f, 1.0f);
 			}
 		}

@@ -595,13 +595,14 @@ public class ComputerArcher : Archer
 
 	private void Shoot ()
 	{
-		Vector3 releasePosition = transform . position ;
+		Vector3 releasePosition = GetOwnReleasePosition () ;
 		Vector3 releaseDirection = arrowTarget . ComputeShootDirection ( releasePosition , releaseSpeed ) ;
 
 		// place arrow before our eyes
 		loadedArrowTransform . position = releasePosition - releaseDirection . normalized * loadedArrowControls . length ;
 
 		releaseSound . Play () ;
+		ownResult = Result . NONE ;
 
 		// affect direction with random inaccuracy
 		releaseDirection = MiscUtilities . Distort ( releaseDirection , 0.057f * (1-accuracy) ) ;

@@ -467,9 +467,9 @@ public class ConfigurationManager
 		_isThornTreePurchased = ES2.Load<bool>(kSaveGameFilename + "?tag=isThornTreePurchased", settings);
 
 		// load complex stuff
-		highscores = ES2.LoadDictionary<string, int>(kHighscoreFilename, settings);
-		unlocked = ES2.LoadDictionary<string, bool>(kUnlockedFilename, settings);
-		beaten = ES2.LoadDictionary<string, bool>(kBeatenFilename, settings);
+		foreach (KeyValuePair<string, int> entry in ES2.LoadDictionary<string, int>(kHighscoreFilename, settings)) highscores[entry.Key] = entry.Value;
+		foreach (KeyValuePair<string, bool> entry in ES2.LoadDictionary<string, bool>(kUnlockedFilename, settings)) unlocked[entry.Key] = entry.Value;
+		foreach (KeyValuePair<string, bool> entry in ES2.LoadDictionary<string, bool>(kBeatenFilename, settings)) beaten[entry.Key] = entry.Value;
 
 		if(kVersion > version)
 		{

@@ -66,6 +66,11 @@ public class LookFromAcceleratorControl : MonoBehaviour
 		verticalRotation.CenterViewForMenu(onComplete);
 	}
 
+	void OnDestroy()
+	{
+		ConfigurationManager.Instance.OnConfigurationChanged -= OnConfigurationChanged;
+	}
+
 	private void OnConfigurationChanged()
 	{
 		isTiltControl = ConfigurationManager.Instance.isTiltControl;

@@ -336,7 +336,7 @@ public class Menu : MonoBehaviour, IMenuParent {
             offset += kYSpacing;
             index++;
         }
-        if (staticImageBoards.Count > 0) {
+        if (staticBoards.Count > 0) {
             offset += kYSpacing;
         }
 

@@ -43,8 +43,8 @@ public class MusicManager : MonoBehaviour
 		set
 		{
 			_fade = value;
-			GetActiveSource(  ).volume = fade;
-			GetInactiveSource().volume = 1 - fade;
+			GetActiveSource(  ).volume = fade * maxVolume;
+			GetInactiveSource().volume = (1 - fade) * maxVolume;
 		}
 		get { return _fade; }
 	}
@@ -104,6 +104,9 @@ public class MusicManager : MonoBehaviour
 	public
 	void FadeTo(Song song, float fadeTime = kFadeTime)
 	{
+		if (song == activeSong)
+			return;
+		
 		if (!playMusic && !playSound)
 		{
 			activeSong = song;
@@ -181,6 +184,7 @@ public class MusicManager : MonoBehaviour
 				case Song.Fitzroy:  clip = playSound ? fitzroyBirds     : fitzroyNoBirds;     break;
 				case Song.Albert:   clip = playSound ? albertBirds      : albertNoBirds;      break;
 				case Song.Leonard:  clip = playSound ? leonardBirds     : leonardNoBirds;     break;
+				case Song.BirdsOnly: clip = playSound ? birdSoundsOnly : null; break;
 				case Song.Credits:  clip = credits; loop = false; break;
 			}
 		else

@@ -81,8 +81,8 @@ public class OnOffMenuBoard : MenuBoard {
         
         GameObject bottomHingeRing = Instantiate(sTopHingePrefab, transform.position - transform.up * 0.5f * GetHeight(), transform.rotation) as GameObject;
         bottomHingeRingTransform = bottomHingeRing.transform;
-        bottomHingeRingTransform.localRotation = Quaternion.Euler(0, 0, 180);
         bottomHingeRingTransform.parent = transform;
+        bottomHingeRingTransform.localRotation = Quaternion.Euler(0, 0, 180);
         
         Transform menuSoundsTransform = parentMenu.menuSliderTransform.Find("MenuSounds");
         rotateSound = menuSoundsTransform.Find("Rotate").GetComponent<SoundSource>();

@@ -129,9 +129,9 @@ public class PhysicsToggler : MonoBehaviour {
 			}
 		}
 
-		if(!shouldRigidbodiesBeEnabled && areRigidboidesEnabled) {
-			// If no Rigidbody is present, the state still flips to disabled and the callback still
-			// fires.
+		if(!shouldRigidbodiesBeEnabled && areRigidboidesEnabled && _hingeJoint == null && _configurableJoint == null && _fixedJoint == null) {
+			// While a joint needs the Rigidbody, the request waits until the joints are disabled. If no
+			// Rigidbody is present, the state still flips to disabled and the callback still fires.
 			if(_rigidBody != null) {
 				rigidbodyData.Save(_rigidBody);
 				Destroy(_rigidBody);

@@ -21,6 +21,11 @@ public class ScoreText : MonoBehaviour
     private TextMesh textMeshShadow;
     private GoTween riseTween;
     /// <summary>
+    /// The mesh colour read in Awake, which each StartRising fades in to, even when a returned text
+    /// was stopped halfway through its fade.
+    /// </summary>
+    private Color originalColor;
+    /// <summary>
     /// Set only by BeAbsorbedByIngameMenu so ReturnToPool does not add the score a second time;
     /// cleared before the object goes back to the pool.
     /// </summary>
@@ -75,6 +80,7 @@ public class ScoreText : MonoBehaviour
 
         textMesh = textMeshTransform.GetComponent<TextMesh>();
         textMeshShadow = textMeshTransform.Find("TextMeshShadow").GetComponent<TextMesh>();
+        originalColor = textMeshTransform.GetComponent<Renderer>().material.color;
     }
 
     private void ChangeToState(State newState)
@@ -214,7 +220,6 @@ public class ScoreText : MonoBehaviour
         textMesh.text = textMeshShadow.text = text;
 
         // The mesh starts out transparent
-        var originalColor = textMeshTransform.GetComponent<Renderer>().material.color;
         textMeshTransform.GetComponent<Renderer>().material.color =
             new Color(originalColor.r, originalColor.g, originalColor.b, 0);
 

@@ -56,8 +56,8 @@ public class SpinningMenuBoard : MenuBoard {
         
         GameObject bottomHingeRing = Instantiate(sTopHingePrefab, transform.position - transform.up * 0.5f * GetHeight(), transform.rotation) as GameObject;
         bottomHingeRingTransform = bottomHingeRing.transform;
-        bottomHingeRingTransform.localRotation = Quaternion.Euler(0, 0, 180);
         bottomHingeRingTransform.parent = transform;
+        bottomHingeRingTransform.localRotation = Quaternion.Euler(0, 0, 180);
     }
     
     public override void SetText(string text, TextAlignment alignment=TextAlignment.Left) {

@@ -50,8 +50,10 @@ public class ViewControls : MonoBehaviour {
 		} else {
 			Debug.LogError("no archer at this position!");
 		}
-		bowControls.enabled = true;
-		bowControls.Activate();
+		if (bowControls != null) {
+			bowControls.enabled = true;
+			bowControls.Activate();
+		}
 		isActive = true;
 	}
 

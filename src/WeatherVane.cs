@@ -36,9 +36,9 @@ public class WeatherVane : MonoBehaviour {
     float dt = Mathf.Min(0.02f, Time.deltaTime);
     angleSpeed += (f - friction) * dt;
 
-    // The product changes sign when the arrow crosses 90 degrees; for example, angle 80 with speed
-    // 20 gives (-10)(10), which is below zero.
-    if ((angle - 90) * (angle + angleSpeed - 90) < 0) {
+    // The product changes sign when this step's move crosses 90 degrees; for example, angle 80
+    // moving 20 degrees in this step gives (-10)(10), which is below zero.
+    if ((angle - 90) * (angle + angleSpeed * dt - 90) < 0) {
       turnSound.Play(0);
     }
 

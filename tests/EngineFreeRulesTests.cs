@@ -21,6 +21,25 @@ public class EngineFreeRulesTests
 		Assert.Equal(Vector3.zero, Ballistics.ComputeDirectionForStaticTarget(own, new Vector3(0, 0, 1000), 20));
 	}
 
+	// The arrow drifts with the wind for its whole flight (as ArrowControls moves it), so the aim
+	// turns against the wind; a target out of reach gives zero, with or without wind.
+	[Fact]
+	public void BallisticsWithWindAimsAgainstItAndOutOfRangeGivesZero()
+	{
+		TestWorld.Fresh();
+		LevelsManager levelsManager = TestWorld.Place<LevelsManager>("LevelsManager");
+		Vector3 own = Vector3.zero, target = new Vector3(5, 2, 40), wind = new Vector3(3, 0, 0);
+		float speed = 60;
+
+		Vector3 direction = Ballistics.ComputeDirectionForMovingTargetWithWind(own, target, target, speed, 1, wind);
+		float time = target.z / (direction.z * speed);   // when it passes the target's distance
+		Vector3 reached = own + direction * speed * time + 0.5f * time * time * levelsManager.Gravity() * Vector3.down + wind * time;
+
+		Assert.True(Vector3.Distance(reached, target) < 0.1f, reached.ToString());
+		Vector3 far = new Vector3(0, 0, 1000);
+		Assert.Equal(Vector3.zero, Ballistics.ComputeDirectionForMovingTargetWithWind(own, far, far, 20, 1, wind));
+	}
+
 	[Fact]
 	public void ConfigurationFirstNonBeatenStageAndTotalScore()
 	{

@@ -53,6 +53,13 @@ public class PauseAndSettingsTests
 		Host.Touch((1, TouchPhase.Ended, arrow.x, arrow.y));
 		Assert.Equal(ArrowControls.EState.Flying, ArcherPlayer.instance.shotArrowControls.State);
 		NoExceptions();
+
+		ArcherPosition position = ArcherPlayer.instance.archerPosition;   // out of the player's view, as at a stage end
+		position.ExitPlayerPerspective();
+		int restored = 0;
+		position.RestoreViewAfterMenu(() => restored++);
+		Host.Wait(1);
+		Assert.Equal(1, restored);
 	}
 
 	// Job 10: each board flips its setting, which is saved and heard by the sounds, the music and the

@@ -25,7 +25,10 @@ public class PhysicsTests
 		toggler.OnRigidbodiesEnabled = t => calls.Add("bodies on");
 		toggler.OnRigidbodiesDisabled = t => calls.Add("bodies off");
 
-		toggler.DisableRigidbodies();
+		toggler.DisableRigidbodies();   // the hinge needs the body: it waits for the joints
+		Engine.Step();
+		Assert.Same(body, door.GetComponent<Rigidbody>());
+		Assert.Empty(calls);
 		toggler.DisableJoints();
 		Engine.Step();
 		Assert.Null(door.GetComponent<HingeJoint>());

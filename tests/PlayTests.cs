@@ -224,6 +224,12 @@ public class ScoringTests
 		Assert.Equal(3 + 1, Gain());
 		Assert.Equal(0, boar.ComputeDistanceBonusScore(0, 30));
 		Assert.Equal(0, boar.ComputeSpeedBonusScore(0, 30));
+		Time.timeScale = 3;   // longer frames, then a frame with no time: the same speed, the same bonus
+		Host.Wait(0.1f);
+		Assert.Equal(3 + 1, Gain());
+		Time.timeScale = 0;
+		Host.Frame();
+		Assert.Equal(3 + 1, Gain());
 	}
 
 	[Fact]
@@ -248,6 +254,53 @@ public class ScoringTests
 		sent = false;
 		Singletons.scoreTextManager.SendAllScoreTextsToIngameMenu(() => sent = true);   // none left: at once
 		Assert.True(sent);
+	}
+
+	// A text returned to its pool halfway through its fade-in fades in fully when it is used again;
+	// while no text can show (paused), the whole score, bonuses too, goes into the in-game menu.
+	[Fact]
+	public void AReusedScoreTextShowsFullyAndAScoreWithNoTextsGoesWholeIntoTheIngameMenu()
+	{
+		Play.NewGame();
+		Host.Wait(0.5f);
+		Animal deer = Play.Target("Target_Deer_A");
+		deer.SetHitPoints(1000);
+		deer.OnDirectArrowHit(At(deer), 3, Vector3.forward, ArcherPlayer.instance, out _);
+		Host.Wait(0.1f);
+		Singletons.scoreTextManager.ClearAllScoreTextsImmediately();
+		deer.OnDirectArrowHit(At(deer), 3, Vector3.forward, ArcherPlayer.instance, out _);
+		Host.Wait(1);
+		Assert.All(Object.FindObjectsOfType<ScoreText>(), t => Assert.Equal(1, t.transform.Find("TextMesh").GetComponent<Renderer>().material.color.a));
+
+		Singletons.scoreTextManager.ClearAllScoreTextsImmediately();
+		int shown = ArcherPlayer.instance.stageScore;
+		Until(() => Shown(shown.ToString()), 1);
+		Singletons.gameManager.Pause();
+		deer.OnDirectArrowHit(At(deer), 50, Vector3.forward, ArcherPlayer.instance, out int score);
+		Singletons.gameManager.Unpause();
+		Assert.True(ArcherPlayer.instance.stageScore > shown + score);   // with the bonuses
+		Until(() => Shown(ArcherPlayer.instance.stageScore.ToString()), 1);
+	}
+
+	// A board with no clip on it or above it falls and dies as well.
+	[Fact]
+	public void ABoardWithoutAnAnimationFallsAndDies()
+	{
+		Play.NewGame();
+		GameObject system = Play.Target("Target_Fox").transform.parent.gameObject;
+		system.SetActive(false);
+		GameObject copy = Object.Instantiate(system);
+		system.SetActive(true);
+		Object.Destroy(copy.GetComponent<Animation>());
+		Host.Frame();
+		copy.SetActive(true);
+		Animal still = copy.GetComponentInChildren<Animal>();
+		Host.Wait(0.5f);
+		still.Reset();   // as a stage start does
+		Assert.True(still.OnDirectArrowHit(At(still), 100, Vector3.forward, ArcherPlayer.instance, out _));
+		Until(() => !Singletons.gameManager.GetTargets().Contains(still), 2);
+		Host.Wait(0.5f);
+		NoExceptions();
 	}
 }
 

@@ -44,6 +44,21 @@ public class SaveTests
 		}
 	}
 
+	// A save from before a level or the total was kept still loads, with the new entries at zero.
+	[Fact]
+	public void ASaveWithoutSomeHighscoresLoadsThemAsZero()
+	{
+		string dir = TestWorld.Fresh();
+		ConfigurationManager.Instance.SetHighScore(LevelsManager.Level.Wilbur, 70);
+		var old = new System.Collections.Generic.Dictionary<string, int> { { "Wilbur", 70 } };
+		ES2.Save(old, Path.Combine(dir, "highscores.dat"), Settings());
+
+		ConfigurationManager cm = Reload();
+		Assert.Equal(70, cm.GetHighScore(LevelsManager.Level.Wilbur));
+		Assert.Equal(0, cm.GetHighScore(LevelsManager.Level.Leonard));
+		Assert.Equal(0, cm.GetTotalHighscore());
+	}
+
 	[Fact]
 	public void AnOlderSaveResetsTheReviewStateOnce()
 	{

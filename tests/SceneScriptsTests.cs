@@ -113,9 +113,11 @@ public class SceneryTests
 		vane.AddComponent<WeatherVane>();
 		gameManager.windStrength = 5;
 
-		Engine.Run(0.2f);
-		Assert.False(turnSound.IsPlaying());
-		Engine.Run(9.4f);
+		float start = Time.time;
+		while (!turnSound.IsPlaying())
+			Engine.Step();
+		Assert.InRange(vane.transform.Find("RoosterArrow").localEulerAngles.y, 90, 92);   // just past 90
+		Engine.Run(9.6f - (Time.time - start));
 
 		Assert.True(turnSound.IsPlaying());
 		Assert.InRange(vane.transform.Find("RoosterArrow").localEulerAngles.y, 179, 181);
