@@ -114,8 +114,7 @@ public class SceneryTests
 		gameManager.windStrength = 5;
 
 		float start = Time.time;
-		while (!turnSound.IsPlaying())
-			Engine.Step();
+		Until(() => turnSound.IsPlaying(), 10);
 		Assert.InRange(vane.transform.Find("RoosterArrow").localEulerAngles.y, 90, 92);   // just past 90
 		Engine.Run(9.6f - (Time.time - start));
 
