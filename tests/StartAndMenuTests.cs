@@ -107,12 +107,14 @@ public class StartAndMenuTests
 	}
 
 	// Job 13: About opens the about page in the plug-in's web view, a link opens its store page,
-	// and each time the main menu comes back.
+	// and each time the main menu comes back. The menu slides out at once, with no stall for the
+	// camera pivot's resting yaw.
 	[Fact]
 	public void AboutAndALinkOpenTheirPagesAndTheMainMenuReturns()
 	{
 		Launch();
 		Tap("About");
+		Until(() => Logged("showWebView") > 0, 1);
 		MainMenuReady(2);
 		Assert.Equal(1, Logged("EtceteraAndroid: showWebView(file:///android_asset/About/index.html)"));
 
