@@ -22,7 +22,8 @@ using UnityEngine;
 public static class Game
 {
 	public const string MainScene = "Main";
-	public const int PlayerBowLayer = 8, ScoreBarLayer = 20, MenuLayer = 21, MenuBackgroundLayer = 22;
+	public const int PlayerBowLayer = (int)Layers.Layer.PlayerBow, ScoreBarLayer = (int)Layers.Layer.ScoreBar,
+		MenuLayer = (int)Layers.Layer.Menu, MenuBackgroundLayer = (int)Layers.Layer.MenuBackground;
 
 	// The main scene's menus, under ManagerObjects/Menus, inactive until the game shows them.
 	public static readonly string[] Menus =
@@ -253,7 +254,7 @@ public static class Game
 			Debug.LogError("Host: no layout Resources/" + path + ".txt");
 			return;
 		}
-		var go = (GameObject)UnityEngine.Object.Instantiate(prefab);
+		var go = UnityEngine.Object.Instantiate(prefab);
 		go.name = path.Substring(path.LastIndexOf('/') + 1);
 		go.SetActive(false);
 		go.transform.SetParent(parent, false);

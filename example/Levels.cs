@@ -111,7 +111,7 @@ public static class Levels
 		{
 			// A pond left of the boar's line, short of the boards; the component stays off, as in a
 			// scene where the water is no target of the stage (it would never leave the target list).
-			Box("Pond", "Water", 4, new Vector3(-5, -0.48f, 10), new Vector3(6, 1, 6)).AddComponent<WaterTarget>().enabled = false;
+			Box("Pond", "Water", (int)Layers.Layer.Water, new Vector3(-5, -0.48f, 10), new Vector3(6, 1, 6)).AddComponent<WaterTarget>().enabled = false;
 		}
 		if (level == "Bjorn")
 			Catapult(new Vector3(-14, 0, 30));

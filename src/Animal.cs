@@ -401,11 +401,11 @@ public class Animal : ArrowTarget
             return false;
         }
 
-        bool hasHit = TakeDamage(raycastHit.point, arrowSpeed, arrowDirection, archer, out score);
+        bool hasDied = TakeDamage(raycastHit.point, arrowSpeed, arrowDirection, archer, out score);
 
-        if (!hasHit) FireInjuredEvent();
+        if (!hasDied) FireInjuredEvent();
 
-        return hasHit;
+        return hasDied;
     }
 
     private void OnDisable()
@@ -560,10 +560,9 @@ public class Animal : ArrowTarget
             // scores.
             int distanceBonusFactor = ComputeDistanceBonusFactor(archer);
             int speedBonusFactor = ComputeSpeedBonusFactor();
-            bool killHit = hasDied;
 
             StartCoroutine(CreateScoreTexts(archer.isPlayer, hitLocation, score, distanceBonusFactor,
-                speedBonusFactor, 0.01f, 0.2f, 1, 5, 3, 0.8f, 0f, 0.4f, 2.0f, "KO! {0}", killHit));
+                speedBonusFactor, 0.01f, 0.2f, 1, 5, 3, 0.8f, 0f, 0.4f, 2.0f, "KO! {0}", hasDied));
 
             int distanceBonusScore = ComputeDistanceBonusScore(distanceBonusFactor, score);
             int speedBonusScore = ComputeSpeedBonusScore(speedBonusFactor, score);

@@ -81,11 +81,11 @@ public class Archer : MonoBehaviour
 		
 		if ( isPlayer )
 		{
-			// Player arrows get their own name and layer 8 on the whole hierarchy, while other
+			// Player arrows get their own name and the PlayerBow layer on the whole hierarchy, while other
 			// arrows are named after this archer. The instance ID in each name keeps the names
 			// unique.
 			loadedArrowControls.name = "UserArrow " + loadedArrowControls.gameObject.GetInstanceID();
-			loadedArrowControls.gameObject.SetLayerRecursively( 8 );
+			loadedArrowControls.gameObject.SetLayerRecursively( ( int ) Layers.Layer.PlayerBow );
 		}
 		else
 		{

@@ -195,15 +195,15 @@ public class ArrowControls : MonoBehaviour
         }
 
         RaycastHit rayCastHit;
-        bool raycastHit =  Physics.Linecast (oldArrowTop, arrowTop, out rayCastHit, layerMask, QueryTriggerInteraction.Ignore);
+        bool hasHit =  Physics.Linecast (oldArrowTop, arrowTop, out rayCastHit, layerMask, QueryTriggerInteraction.Ignore);
 
-        if (raycastHit)
+        if (hasHit)
         {
             flySound.Stop();
             ChangeToState(EState.Stuck);
             if (useSmokeTrail)
             {
-                if ((bool)_camera)
+                if (_camera)
                 {
                     TurnOffSmokeTrail();
                 }
@@ -265,11 +265,11 @@ public class ArrowControls : MonoBehaviour
         if (null != arrowTarget)
         {
             int _score;
-            bool _success = arrowTarget.OnDirectArrowHit(rayCastHit, hitSpeed, arrowDirection, owner, out _score);
+            bool killedTarget = arrowTarget.OnDirectArrowHit(rayCastHit, hitSpeed, arrowDirection, owner, out _score);
             score = _score;
 
             if (OnArrowEvent != null)
-                OnArrowEvent(this, new ArrowEvent(_success ? ArrowEvent.EType.KilledTarget : ArrowEvent.EType.InjuredTarget));
+                OnArrowEvent(this, new ArrowEvent(killedTarget ? ArrowEvent.EType.KilledTarget : ArrowEvent.EType.InjuredTarget));
             arrowTarget.OnTargetEvent += OnTargetEvent;
             PlayWoodEffect(rayCastHit.point, rayCastHit.normal);
         }
@@ -398,7 +398,7 @@ public class ArrowControls : MonoBehaviour
         sentStopWatching = false;
         isPaused = false;
 
-        base.transform.localScale = Vector3.one;
+        transform.localScale = Vector3.one;
 
         length = 0;
         foreach (Renderer r in renderComponents)
@@ -574,8 +574,7 @@ public class ArrowControls : MonoBehaviour
 
 	void PlayWaterEffect(Vector3 position, Vector3 hitNormal)
     {
-        Vector3 _position = position + hitNormal * kSplashDelta;
-        sWaterSplashPrefab.transform.position = _position;
+        sWaterSplashPrefab.transform.position = position + hitNormal * kSplashDelta;
         sWaterSplashPrefab.transform.rotation = Quaternion.FromToRotation(Vector3.up, hitNormal);
         sWaterSplashPrefab.gameObject.SetActive(true);
         ParticleSystem[] systems = sWaterSplashPrefab.GetComponentsInChildren<ParticleSystem>();
@@ -590,8 +589,7 @@ public class ArrowControls : MonoBehaviour
 
     void PlayWoodEffect(Vector3 position, Vector3 hitNormal)
     {
-        Vector3 _position = position + hitNormal * kSplashDelta;
-        sWoodHitPrefab.transform.position = _position;
+        sWoodHitPrefab.transform.position = position + hitNormal * kSplashDelta;
         sWoodHitPrefab.transform.rotation = Quaternion.FromToRotation(Vector3.up, hitNormal);
         sWoodHitPrefab.gameObject.SetActive(true);
         ParticleEmitter[] emitters = sWoodHitPrefab.GetComponentsInChildren<ParticleEmitter>();
@@ -604,8 +602,7 @@ public class ArrowControls : MonoBehaviour
 
     void PlayMetalEffect(Vector3 position, Vector3 hitNormal)
     {
-        Vector3 _position = position + hitNormal * kSplashDelta;
-        sMetalHitPrefab.transform.position = _position;
+        sMetalHitPrefab.transform.position = position + hitNormal * kSplashDelta;
         sMetalHitPrefab.transform.rotation = Quaternion.FromToRotation(Vector3.up, hitNormal);
         sMetalHitPrefab.gameObject.SetActive(true);
         ParticleEmitter[] emitters = sMetalHitPrefab.GetComponentsInChildren<ParticleEmitter>();

@@ -354,8 +354,8 @@ public class ArrowFollowCamera : MonoBehaviour
 		if (kOrbitMobs) {
 			Orbit(hitPoint, arrowTarget.GetViewTargetPoint(targetArrowControls.ArrowTop), 0.025f, 6f, 20f);
 		} else if (kUseParentPivot) {
-			float kTargetDistance = Mathf.Lerp(0f, arrowTarget.GetEndViewDistance(), stateTime / pivotZoomOutDuration);
-			Vector3 dif = cameraPositionWhenHit - origViewDirNotNormalized * kTargetDistance + 0.01f * Vector3.up;
+			float targetDistance = Mathf.Lerp(0f, arrowTarget.GetEndViewDistance(), stateTime / pivotZoomOutDuration);
+			Vector3 dif = cameraPositionWhenHit - origViewDirNotNormalized * targetDistance + 0.01f * Vector3.up;
 			_transform.localPosition = Vector3.Lerp(_transform.localPosition, dif, deltaTime * 5f * pivotZoomOutPosSmooth);
 		} else if (kUseInertiaPivot) {
 			Pivot(deltaTime, arrowTarget.GetViewTargetPoint(targetArrowControls.ArrowTop), Mathf.Lerp(0f, arrowTarget.GetEndViewDistance(), stateTime / pivotZoomOutDuration), 0.01f, pivotZoomOutPosSmooth, pivotRotationSmooth);

@@ -78,13 +78,13 @@ public abstract class ArrowTarget : MonoBehaviour {
         {
             return 0;
         }
-        return (int)((float)(4 * ((distanceBonusFactor - 1) * baseScore)) / 3f);
+        return (int)(4 * ((distanceBonusFactor - 1) * baseScore) / 3f);
     }
 
     public Vector3 ComputeShootDirection(Vector3 shootingPos, float shootingSpeed) {
         Vector3 shootDir = Ballistics.ComputeDirectionForStaticTarget(shootingPos, GetTargetPoint(), shootingSpeed);
-        float esdtimate = Ballistics.ComputeDuration(shootingPos, GetTargetPoint(), shootDir, shootingSpeed);
-        shootDir = Ballistics.ComputeDirectionForStaticTarget(shootingPos, GetTargetPoint(esdtimate), shootingSpeed);
+        float estimatedDuration = Ballistics.ComputeDuration(shootingPos, GetTargetPoint(), shootDir, shootingSpeed);
+        shootDir = Ballistics.ComputeDirectionForStaticTarget(shootingPos, GetTargetPoint(estimatedDuration), shootingSpeed);
         return shootDir;
     }
 
@@ -92,7 +92,7 @@ public abstract class ArrowTarget : MonoBehaviour {
         if (speedBonusFactor == 0) {
             return 0;
         }
-        return (int)((float)((speedBonusFactor - 1) * baseScore) / 3f);
+        return (int)((speedBonusFactor - 1) * baseScore / 3f);
     }
 
     protected int ComputeSpeedBonusFactor()
@@ -147,7 +147,7 @@ public abstract class ArrowTarget : MonoBehaviour {
         screenPoint = new Vector3(Mathf.Clamp(screenPoint.x, 0.15f * Screen.width, 0.85f * Screen.width), Mathf.Clamp(screenPoint.y, 0.1f * Screen.height, 0.6f * Screen.height), screenPoint.z);
         if (Singletons.gameManager.CanShowScoreTexts())
         {
-            CreateScoreText(archerIsPlayer, screenPoint, baseScore, isSpecial ? string.Format(specialText, (object)baseScore) : baseScore.ToString(), isSpecial ? (scale * 0.9f) : scale, risingSpeed, growDuration, fadeOutTime, largeScale, smallScale, fadeOutEndValue, riseDistance, riseDuration, 0f);
+            CreateScoreText(archerIsPlayer, screenPoint, baseScore, isSpecial ? string.Format(specialText, baseScore) : baseScore.ToString(), isSpecial ? (scale * 0.9f) : scale, risingSpeed, growDuration, fadeOutTime, largeScale, smallScale, fadeOutEndValue, riseDistance, riseDuration, 0f);
         }
         else
         {
@@ -166,7 +166,7 @@ public abstract class ArrowTarget : MonoBehaviour {
             yield return new WaitForSeconds(archerIsPlayer ? 0.15f : 0.1f);
             if (Singletons.gameManager.CanShowScoreTexts())
             {
-                string scoreText = string.Format(TranslationManager.Instance.GetText("DistanceBonus"), (object)distanceBonusScore);
+                string scoreText = string.Format(TranslationManager.Instance.GetText("DistanceBonus"), distanceBonusScore);
                 CreateScoreText(archerIsPlayer, screenPoint, distanceBonusScore, scoreText, 0.5f * scale, risingSpeed, growDuration, fadeOutTime, largeScale, smallScale, fadeOutEndValue, riseDistance * 0.5f, riseDuration, 0.15f);
             }
             else if (archerIsPlayer)
@@ -183,8 +183,7 @@ public abstract class ArrowTarget : MonoBehaviour {
             yield return new WaitForSeconds(archerIsPlayer ? 0.15f : 0.1f);
             if (Singletons.gameManager.CanShowScoreTexts())
             {
-                string scoreTextId = "SpeedBonus";
-                string scoreText = string.Format(TranslationManager.Instance.GetText(scoreTextId), (object)speedBonusScore);
+                string scoreText = string.Format(TranslationManager.Instance.GetText("SpeedBonus"), speedBonusScore);
                 CreateScoreText(archerIsPlayer, screenPoint, speedBonusScore, scoreText, 0.5f * scale, risingSpeed, growDuration, fadeOutTime, largeScale, smallScale, fadeOutEndValue, riseDistance * 0.2f, riseDuration, 0.3f);
             }
             else if (archerIsPlayer)
@@ -232,8 +231,7 @@ public abstract class ArrowTarget : MonoBehaviour {
         {
             return Vector3.zero;
         }
-        Vector3 averagedVelocity = smoothedVelocities.GetAverage();
-        return averagedVelocity;
+        return smoothedVelocities.GetAverage();
     }
 
     public abstract HitSoundType GetMaterialType();

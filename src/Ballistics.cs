@@ -92,9 +92,9 @@ public class Ballistics
 		//the next line is the arrow's h-path, taking into account tgt position & wind
 		Vector3 x_path = viewTarget_ownPosition + windDisplacement;
 		float a = Mathf.Abs(Vector3.Angle(viewTarget_ownPosition, x_path));
-		float sign = Vector3.Cross(viewTarget_ownPosition, x_path).y < 0f ? a : -a;
+		float signedAngle = Vector3.Cross(viewTarget_ownPosition, x_path).y < 0f ? a : -a;
 		//the arrow should be turned away from that path, against the wind
-		Quaternion rot = Quaternion.AngleAxis(sign, Vector3.up);
+		Quaternion rot = Quaternion.AngleAxis(signedAngle, Vector3.up);
 		return rot * forward;
 	}
 }

@@ -9,7 +9,7 @@ public class Billboard : MonoBehaviour {
 		}
 	
 	void Update () {
-		Transform tt = Camera.main.transform;
-		ownTransform.LookAt(ownTransform.position - tt.forward, tt.up );
+		Transform cameraTransform = Camera.main.transform;
+		ownTransform.LookAt(ownTransform.position - cameraTransform.forward, cameraTransform.up );
 		}
 }

@@ -111,20 +111,20 @@ public class BowControls : MonoBehaviour
 		}
 		
 		gameObject.SetActive(true);
-		MiscUtilities.SetLayerRecursively(gameObject, 8);
+		MiscUtilities.SetLayerRecursively(gameObject, (int)Layers.Layer.PlayerBow);
 		ArcherPlayer.instance.OnStopWatchingArrow += OnStopWatchingArrow;
-		sceneryCamera = ((Transform) transform.parent.Find("Camera")).GetComponent<Camera>();
+		sceneryCamera = transform.parent.Find("Camera").GetComponent<Camera>();
 
 		if (sceneryCamera == null) {
 			Debug.LogError("no camera found: " + transform.parent.parent.name);
 		}
 		
-		bowCamera = ((Transform)sceneryCamera.transform.Find("BowCamera")).GetComponent<Camera>();
+		bowCamera = sceneryCamera.transform.Find("BowCamera").GetComponent<Camera>();
 		isHidden = false;
 		HideBow();
 
 		sceneryCameraTransform = sceneryCamera.transform;
-		playerControls = (transform.parent as Transform).GetComponent<LookFromAcceleratorControl>();
+		playerControls = transform.parent.GetComponent<LookFromAcceleratorControl>();
 		verticalRotation = playerControls.verticalRotation;
 		UpdateFOV(true);
 
@@ -169,14 +169,12 @@ public class BowControls : MonoBehaviour
 	{
 		Ray pickRay = bowCamera.ScreenPointToRay(new Vector3(arrowModifiedPoint.x, arrowModifiedPoint.y));
 		float distanceFromPlane = Vector3.Dot(bowNormal, bowPlaneCenter - pickRay.origin) / Vector3.Dot(bowNormal, pickRay.direction);	
-		var position = pickRay.GetPoint(distanceFromPlane);
-		return position;
+		return pickRay.GetPoint(distanceFromPlane);
 	}
 	
 	private float ComputeExtension(Vector3 potentialArrowPosition)
 	{
-		float extension = arrowTouchId != -1 ? Mathf.Max(0, (bowMiddle - potentialArrowPosition).magnitude - bowEndData.zeroExtension) : 0;
-		return extension;
+		return arrowTouchId != -1 ? Mathf.Max(0, (bowMiddle - potentialArrowPosition).magnitude - bowEndData.zeroExtension) : 0;
 	}
 	
 	private void ComputeMiddle()
@@ -208,7 +206,7 @@ public class BowControls : MonoBehaviour
 		isDragPointValid = false;
 		ArcherPlayer.instance.DestroyArrow();
 		ArcherPlayer.instance.OnStopWatchingArrow -= OnStopWatchingArrow;
-		MiscUtilities.SetLayerRecursively(gameObject, 0);
+		MiscUtilities.SetLayerRecursively(gameObject, (int)Layers.Layer.Default);
 		gameObject.SetActive(false);
 		isActive = false;
 	}
@@ -244,8 +242,8 @@ public class BowControls : MonoBehaviour
 	private void InitializeBow()
 	{
 		// Enable and disable respective bow depending on handness
-		var playerGO = ((Transform) transform.Find(isRightHanded ? "Bow" : "BowLeft")).gameObject;
-		var otherGO = ((Transform) transform.Find(isRightHanded ? "BowLeft" : "Bow")).gameObject;
+		var playerGO = transform.Find(isRightHanded ? "Bow" : "BowLeft").gameObject;
+		var otherGO = transform.Find(isRightHanded ? "BowLeft" : "Bow").gameObject;
 		playerGO.SetActive(true);
 		otherGO.SetActive(false);
 
@@ -598,11 +596,11 @@ public class BowControls : MonoBehaviour
 			float bowGuideTop = 130 * Screen.height / 1136f;
 			float bowGuideBottom = 260 * Screen.height / 1136f;
 
-			float currentBowGuideSideX = isRightHanded ? bowGuideSideNear : bowGuideSideFar;
+			float currentBowGuideSideLeft = isRightHanded ? bowGuideSideNear : bowGuideSideFar;
 			float currentBowGuideSideRight = isRightHanded ? bowGuideSideFar : bowGuideSideNear;
 
-			if (bowTouchPoint.x < currentBowGuideSideX) {
-				deltaX = 14 * (currentBowGuideSideX - bowTouchPoint.x) / currentBowGuideSideX;
+			if (bowTouchPoint.x < currentBowGuideSideLeft) {
+				deltaX = 14 * (currentBowGuideSideLeft - bowTouchPoint.x) / currentBowGuideSideLeft;
 			} else if (bowTouchPoint.x > Screen.width - currentBowGuideSideRight) {
 				deltaX = -14 * (bowTouchPoint.x - (Screen.width - currentBowGuideSideRight)) / currentBowGuideSideRight;
 			}
@@ -656,16 +654,16 @@ public class BowControls : MonoBehaviour
 	
 	private void UpdateArrow()
 	{
-		bool goodPosition = true;
+		bool needsFallbackPosition = true;
 		if (arrowTouchId != -1) {
 			Vector3 potentialArrowPosition = ComputeArrowEnd();
 			if (IsValidArrowPosition(potentialArrowPosition)) {
 				ArcherPlayer.instance.loadedArrowTransform.position = potentialArrowPosition;
-				goodPosition = false;
+				needsFallbackPosition = false;
 			}
 		} 
 		// arrowTouchId == -1 or potential position not valid
-		if (goodPosition) {
+		if (needsFallbackPosition) {
 			Line middleToStringLeft = new Line(bowEndData.stringLeftAttach.position, (bowEndData.stringLeftAttach.position - bowEndData.stringRightAttach.position).normalized);
 			Vector3 Z = (bowMiddle - sceneryCameraTransform.position).normalized;
 			Vector3 X = Vector3.Cross(sceneryCameraTransform.up, Z);

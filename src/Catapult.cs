@@ -28,7 +28,7 @@ public class Catapult : MonoBehaviour, ITargetSpawner
 	/// </summary>
 	private int duckAmmo = 5;
 
-	private bool hasPlayedHitTopSound = false;
+	private bool hasReleasedDuck = false;
 	/// <summary>
 	/// Lowest angle reached during the current fire, reset to infinity in Fire so the first tween
 	/// value always becomes the minimum.
@@ -51,10 +51,10 @@ public class Catapult : MonoBehaviour, ITargetSpawner
 
 			armTransform.localRotation = Quaternion.Euler(0.0f, _catapultAngle, 0.0f) * startLocalRotation;
 
-			if (_catapultAngle > minAngle && !hasPlayedHitTopSound)
+			if (_catapultAngle > minAngle && !hasReleasedDuck)
 			{
 				Release();
-				hasPlayedHitTopSound = true;
+				hasReleasedDuck = true;
 			}
 			else
 			{
@@ -91,7 +91,7 @@ public class Catapult : MonoBehaviour, ITargetSpawner
 	private CatapultDuck catapultDuck;
 
 	private GoTween armTween;
-	private GoTween transformTween;
+	private GoTween angleTween;
 
 	void Awake()
 	{
@@ -168,9 +168,9 @@ public class Catapult : MonoBehaviour, ITargetSpawner
 
 	private void OnPaused()
 	{
-		if (transformTween != null)
+		if (angleTween != null)
 		{
-			transformTween.pause();
+			angleTween.pause();
 		}
 
 		if (armTween != null)
@@ -181,9 +181,9 @@ public class Catapult : MonoBehaviour, ITargetSpawner
 
 	private void OnUnpaused()
 	{
-		if (transformTween != null)
+		if (angleTween != null)
 		{
-			transformTween.play();
+			angleTween.play();
 		}
 
 		if (armTween != null)
@@ -251,26 +251,26 @@ public class Catapult : MonoBehaviour, ITargetSpawner
 
 		fireSound.Play();
 
-		hasPlayedHitTopSound = false;
+		hasReleasedDuck = false;
 		minAngle = Mathf.Infinity;
 
 		// Setting the backing field starts the angle at the cocked pose without running the
 		// setter's release check.
 		_catapultAngle = kCockingAngle;
 
-		if (transformTween != null)
+		if (angleTween != null)
 		{
-			transformTween.destroy();
+			angleTween.destroy();
 		}
 
 		// The property is named as a string, so renaming catapultAngle would stop the arm from
 		// moving and the duck from being released.
-		transformTween = Go.to(this, kFireDuration, new GoTweenConfig()
+		angleTween = Go.to(this, kFireDuration, new GoTweenConfig()
 			.floatProp("catapultAngle", 0.0f, false)
 			.setEaseType(GoEaseType.BounceOut)
 			.onComplete(t =>
 			{
-				transformTween = null;
+				angleTween = null;
 			}));
 	}
 

@@ -67,10 +67,10 @@ public class CenteredLookController : MonoBehaviour
 	{
 		// Duration grows with the offset, 0.1 seconds plus one second per 90 degrees: a 45-degree
 		// pitch gives 0.6 and a 9-degree yaw 0.2, so 0.6 is used.
-		float cameraPitchAngle = 0.1f + Mathf.Abs(MiscUtilities.NormalizeDegAngle(cameraTransform.localRotation.eulerAngles.x)) / 90.0f;
-		float cameraYawAngle = 0.1f +  Mathf.Abs(MiscUtilities.NormalizeDegAngle(transform.localRotation.eulerAngles.y - originalOwnLocalRotation.eulerAngles.y)) / 90.0f;
+		float pitchDuration = 0.1f + Mathf.Abs(MiscUtilities.NormalizeDegAngle(cameraTransform.localRotation.eulerAngles.x)) / 90.0f;
+		float yawDuration = 0.1f +  Mathf.Abs(MiscUtilities.NormalizeDegAngle(transform.localRotation.eulerAngles.y - originalOwnLocalRotation.eulerAngles.y)) / 90.0f;
 
-		float duration = Mathf.Max(cameraPitchAngle, cameraYawAngle);
+		float duration = Mathf.Max(pitchDuration, yawDuration);
 		CenterViewForMenu(duration, onComplete);
 	}
 

@@ -555,13 +555,13 @@ public class ComputerArcher : Archer
 	void SetClips ( SoundSource soundSource , string clipName1 , string clipName2 = null , string clipName3 = null )
 	{
 		string basePath = "Opponents/" + LevelsManager.instance.level . ToString () + "/" ;
-		int num = 1 ;
+		int clipCount = 1 ;
 		if ( ! String . IsNullOrEmpty ( clipName2 ) )
-			++ num ;
+			++ clipCount ;
 		if ( ! String . IsNullOrEmpty ( clipName3 ) )
-			++ num ;
+			++ clipCount ;
 
-		soundSource . clips = new AudioClip [ num ] ;
+		soundSource . clips = new AudioClip [ clipCount ] ;
 		soundSource . clips [ 0 ] = Resources . Load ( basePath + clipName1 ) as AudioClip ;
 
 		if ( ! String . IsNullOrEmpty ( clipName2 ) )

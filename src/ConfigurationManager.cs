@@ -292,13 +292,11 @@ public class ConfigurationManager
 		int c = GetHighScore (LevelsManager.Level.Fitzroy);
 		int d = GetHighScore (LevelsManager.Level.Albert);
 		int e = GetHighScore (LevelsManager.Level.Leonard);
-		int f = a + b + c + d + e;
-		return f;
+		return a + b + c + d + e;
 	}
 
 	public int GetTotalHighscore(){
-		int h = highscores ["Total"];
-		return h;
+		return highscores ["Total"];
 	}
 
 	public void SetTotalScore()

@@ -241,8 +241,8 @@ public float windStrength { get; set; }   // unit is Newton
          Singletons.scoreTextManager.SendAllScoreTextsToIngameMenu(() => 
              {
                  int scorePlayer = ArcherPlayer.instance.stageScore;
-                 int scoreDealer = opponent.stageScore;
-                 bool hasWon = scorePlayer > scoreDealer;
+                 int scoreOpponent = opponent.stageScore;
+                 bool hasWon = scorePlayer > scoreOpponent;
                  bool stageFinished = LevelsManager.instance.stage == LevelsManager.Stage.Two;
                  bool leonardoIsOpponent = LevelsManager.instance.level == LevelsManager.Level.Leonard;
  
@@ -349,8 +349,8 @@ public float windStrength { get; set; }   // unit is Newton
      private void LoseStage()
      {
          int scorePlayer = ArcherPlayer.instance.stageScore;
-         int scoreDealer = opponent.stageScore;
-         bool hasDraw = scorePlayer == scoreDealer;
+         int scoreOpponent = opponent.stageScore;
+         bool hasDraw = scorePlayer == scoreOpponent;
  
          if( hasDraw )
          {
@@ -671,7 +671,7 @@ public float windStrength { get; set; }   // unit is Newton
          StartCoroutine(opponent.PlayLoseSound());
  
          int scorePlayer = ArcherPlayer.instance.stageScore;
-         int scoreDealer = opponent.stageScore;
+         int scoreOpponent = opponent.stageScore;
  
          int highScore = ConfigurationManager.Instance.GetHighScore( opponent.opponentEnum );
          bool isNewHighscore = scorePlayer > highScore;
@@ -684,7 +684,7 @@ public float windStrength { get; set; }   // unit is Newton
          string resourcePath = "Opponents/" + LevelsManager.instance.level + "/Lose_Parchment";
          Texture2D opponentTexture = Resources.Load(resourcePath) as Texture2D;
          endResultMenu.SetOpponentPicture( opponentTexture );
-         string resultText = string.Format( TranslationManager.Instance.GetText("YourAreVictorious"), scorePlayer, scoreDealer );
+         string resultText = string.Format( TranslationManager.Instance.GetText("YourAreVictorious"), scorePlayer, scoreOpponent );
          if( isNewHighscore )
          {
              resultText += "\n\n" + TranslationManager.Instance.GetText("NewHighScore");
@@ -706,7 +706,7 @@ public float windStrength { get; set; }   // unit is Newton
          StartCoroutine(opponent.PlayLoseSound());
  
          int scorePlayer = ArcherPlayer.instance.stageScore;
-         int scoreDealer = opponent.stageScore;
+         int scoreOpponent = opponent.stageScore;
  
          int highScore = ConfigurationManager.Instance.GetHighScore( opponent.opponentEnum );
          bool isNewHighscore = scorePlayer > highScore;
@@ -719,7 +719,7 @@ public float windStrength { get; set; }   // unit is Newton
          string resourcePath = "Opponents/" + LevelsManager.instance.level + "/Lose_Parchment";
          Texture2D opponentTexture = Resources.Load(resourcePath) as Texture2D;
          lastOpponentBeatenMenu.SetOpponentPicture( opponentTexture );
-         string resultText = string.Format( TranslationManager.Instance.GetText("YouHaveBeatenTheLastOpponent"), scorePlayer, scoreDealer );
+         string resultText = string.Format( TranslationManager.Instance.GetText("YouHaveBeatenTheLastOpponent"), scorePlayer, scoreOpponent );
          if( isNewHighscore )
          {
              resultText += "\n\n" + TranslationManager.Instance.GetText("NewHighScore");
@@ -741,7 +741,7 @@ public float windStrength { get; set; }   // unit is Newton
          StartCoroutine(opponent.PlayLoseSound());
  
          int scorePlayer = ArcherPlayer.instance.stageScore;
-         int scoreDealer = opponent.stageScore;
+         int scoreOpponent = opponent.stageScore;
  
          int highScore = ConfigurationManager.Instance.GetHighScore( opponent.opponentEnum );
          bool isNewHighscore = scorePlayer > highScore;
@@ -754,7 +754,7 @@ public float windStrength { get; set; }   // unit is Newton
          string resourcePath = "Opponents/" + LevelsManager.instance.level + "/Lose_Parchment";
          Texture2D opponentTexture = Resources.Load(resourcePath) as Texture2D;
          nextStageMenu.SetOpponentPicture( opponentTexture );
-         string resultText = string.Format( TranslationManager.Instance.GetText("YouWonThisRound"), scorePlayer, scoreDealer );
+         string resultText = string.Format( TranslationManager.Instance.GetText("YouWonThisRound"), scorePlayer, scoreOpponent );
          if( isNewHighscore )
          {
              resultText += "\n\n" + TranslationManager.Instance.GetText("NewHighScore");
@@ -776,7 +776,7 @@ public float windStrength { get; set; }   // unit is Newton
          StartCoroutine(opponent.PlayWinSound());
  
          int scorePlayer = ArcherPlayer.instance.stageScore;
-         int scoreDealer = opponent.stageScore;
+         int scoreOpponent = opponent.stageScore;
  
          int highScore = ConfigurationManager.Instance.GetHighScore( opponent.opponentEnum );
          bool isNewHighscore = scorePlayer > highScore;
@@ -789,7 +789,7 @@ public float windStrength { get; set; }   // unit is Newton
          string resourcePath = "Opponents/" + LevelsManager.instance.level + "/Win_Parchment";
          Texture2D opponentTexture = Resources.Load(resourcePath) as Texture2D;
          stageLostMenu.SetOpponentPicture( opponentTexture );
-         string resultText = string.Format( TranslationManager.Instance.GetText("YourOpponentBeatYou"), scorePlayer, scoreDealer );
+         string resultText = string.Format( TranslationManager.Instance.GetText("YourOpponentBeatYou"), scorePlayer, scoreOpponent );
          if( isNewHighscore )
          {
              resultText += "\n\n" + TranslationManager.Instance.GetText("NewHighScore");

@@ -37,17 +37,17 @@ public class Line
     //http://www.flipcode.com/archives/3D_Cone_Intersection.shtml
     public bool Intersect(Cone cone)
     {
-        float dotDÖ = Vector3.Dot(cone.axis, direction);
+        float dotDA = Vector3.Dot(cone.axis, direction);
         float powRV2 = cone.cosAngle * cone.cosAngle;
 
         Vector3 oMinusV = origin - cone.vertex;
-        float dotÖMV = Vector3.Dot(cone.axis, oMinusV);
+        float dotAOMV = Vector3.Dot(cone.axis, oMinusV);
         float dotDOMV = Vector3.Dot(direction, oMinusV);
         float dotOMVOMV = Vector3.Dot(oMinusV, oMinusV);
 
-        float a = dotDÖ * dotDÖ - powRV2;
-        float b = dotDÖ * dotÖMV - powRV2 * dotDOMV;
-        float c = dotÖMV * dotÖMV - powRV2 * dotOMVOMV;
+        float a = dotDA * dotDA - powRV2;
+        float b = dotDA * dotAOMV - powRV2 * dotDOMV;
+        float c = dotAOMV * dotAOMV - powRV2 * dotOMVOMV;
 
         if (Mathf.Abs(a) >= ZERO_TOLERANCE)
         {

@@ -16,10 +16,10 @@ public class MenuBoard : MonoBehaviour {
 		// Force the position of the board to the specified position in the menu.
 		Vector3 position = transform.localPosition;
 		float height = GetHeight();
-		Transform rightPole = parentMenu.leftPoleTransform ?? parentMenu.middlePoleTransform;
-		if (rightPole == null) Debug.LogError("pole not found");
+		Transform leftPole = parentMenu.leftPoleTransform ?? parentMenu.middlePoleTransform;
+		if (leftPole == null) Debug.LogError("pole not found");
 		// Use height because the center of the lamination vertical. 
-		transform.localPosition = new Vector3(position.x, -(y + 0.5f * height), rightPole.localPosition.z);
+		transform.localPosition = new Vector3(position.x, -(y + 0.5f * height), leftPole.localPosition.z);
 		y += height;
 	}
 	

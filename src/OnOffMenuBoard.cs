@@ -92,8 +92,8 @@ public class OnOffMenuBoard : MenuBoard {
     private void OnTurnFirstHalfComplete() {
         // Flip the text around to be readable.
         bool hasTappedFromShowingOff = oldState == State.ShowingOff;
-        offTextGO.SetActive(0 == (hasTappedFromShowingOff ? 1 : 0));
-        onTextGO.SetActive(0 != (hasTappedFromShowingOff ? 1 : 0));
+        offTextGO.SetActive(!hasTappedFromShowingOff);
+        onTextGO.SetActive(hasTappedFromShowingOff);
         float y = hasTappedFromShowingOff ? 0 : 180;
         Go.to(transform, 0.25f, new GoTweenConfig().localRotation(new Vector3(0, y, 0)).setEaseType(GoEaseType.SineOut).onComplete(t => OnTurnSecondHalfComplete()));
     }

@@ -9,11 +9,10 @@ public class Toggler : MonoBehaviour {
 	public GameObject[] objectsToToggle;
 
 	private void Start () {
-		object toggleButtonObject = Resources.Load("ToggleButton");
-		GameObject toggleButtonPrefab = toggleButtonObject as GameObject;
+		GameObject toggleButtonPrefab = Resources.Load("ToggleButton") as GameObject;
     var y = 0.1f;
     var i = 0;
-		foreach (var obj in objectsToToggle) {
+		foreach (var objectToToggle in objectsToToggle) {
       var toggleButtonInstance = Instantiate(
         toggleButtonPrefab,
         new Vector3(i % 2 == 0 ? 0.05f : 0.6f, y, 0),
@@ -25,7 +24,7 @@ public class Toggler : MonoBehaviour {
         y += 0.08f;
       }
 			ToggleButton toggleButton = toggleButtonInstance.GetComponent<ToggleButton>();
-			toggleButton.objectToToggle = obj;
+			toggleButton.objectToToggle = objectToToggle;
 			toggleButton.transform.parent = transform;
 		}
 	}

@@ -14,9 +14,9 @@ public class TutorialMenu : Menu
         MenuFixedUpdate();
     }
 	
-	public void SetState(TutorialProcess.State iapState)
+	public void SetState(TutorialProcess.State tutorialState)
 	{
-		switch (iapState)
+		switch (tutorialState)
 		{
 		case TutorialProcess.State.ShowingHitTheDeer:
 			AddStaticMenuBoard(Menu.IconType.None, "ShootTheDeer", Size.Small);

@@ -30,9 +30,9 @@ public class ViewControls : MonoBehaviour {
 
 	public void ActivatePlayerControl() {
 		cameraObject.SetActive(true);
-    // The tutorial, or the level whose enum value is 0, starts the camera tilted down by 20
-    // degrees, and every other level starts it level.
-    float angle = LevelsManager.instance.level == LevelsManager.Level.Tutorial || (int) LevelsManager.instance.level == 0 ? 20 : 0;
+    // The tutorial and Wilbur's level start the camera tilted down by 20 degrees, and every
+    // other level starts it level.
+    float angle = LevelsManager.instance.level == LevelsManager.Level.Tutorial || LevelsManager.instance.level == LevelsManager.Level.Wilbur ? 20 : 0;
     cameraObject.transform.localEulerAngles = new Vector3(angle, 0, 0);
 		lookFromAcceleratorControl = gameObject.GetComponent<LookFromAcceleratorControl>();
 		lookFromAcceleratorControl.enabled = true;
