@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.Advertisements;
 using Xunit;
 
-// Job 15: ads while nothing is purchased.
+// Ads while nothing is purchased.
 public class AdsTests
 {
 	[Fact]
@@ -29,7 +29,7 @@ public class AdsTests
 	}
 }
 
-// Job 16: the review prompt, a public call for a caller; the main menu's plug-in prompt.
+// The review prompt, a public call for a caller; the main menu's plug-in prompt.
 public class AskForReviewTests
 {
 	// A caller takes the screen from the main menu, asks, and brings the main menu back when done.

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 21: the music manager's two sources cross-fade between songs by level, menu and credits and
+// The music manager's two sources cross-fade between songs by level, menu and credits and
 // follow the music and sound settings; every sound source follows the sound setting.
 public class MusicTests
 {

@@ -2,8 +2,9 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 9, 10 and 11 through the host's scene (taps on the points Host.Screen() gives; "II" is the
-// in-game menu's pause button), then the rules beneath: the pause events, the tilt look.
+// The pause menu, its settings and its view controls through the host's scene (taps on the points
+// Host.Screen() gives; "II" is the in-game menu's pause button), then the rules beneath: the pause
+// events, the tilt look.
 public class PauseAndSettingsTests
 {
 	static ConfigurationManager Config => ConfigurationManager.Instance;
@@ -26,7 +27,7 @@ public class PauseAndSettingsTests
 		Up(T("Resume"));
 	}
 
-	// Job 9: the pause button pauses the level into the pause menu; Resume brings the in-game menu
+	// The pause button pauses the level into the pause menu; Resume brings the in-game menu
 	// back and the level goes on, and the player shoots again.
 	[Fact]
 	public void PauseButtonOpensThePauseMenuAndResumeGoesOn()
@@ -62,7 +63,7 @@ public class PauseAndSettingsTests
 		Assert.Equal(1, restored);
 	}
 
-	// Job 10: each board flips its setting, which is saved and heard by the sounds, the music and the
+	// Each board flips its setting, which is saved and heard by the sounds, the music and the
 	// bow; a tap while a board turns is ignored; Back, then Main menu leaves the level.
 	[Fact]
 	public void SettingsBoardsFlipSaveAndTellTheListenersThenMainMenuLeavesTheLevel()
@@ -105,7 +106,7 @@ public class PauseAndSettingsTests
 		Assert.True(Config.vibrate);
 	}
 
-	// Job 11: Calibrate stores the tilt at the tap as the zero angles, confirms and goes back to the
+	// Calibrate stores the tilt at the tap as the zero angles, confirms and goes back to the
 	// level; Reset restores the defaults and confirms.
 	[Fact]
 	public void CalibrateStoresTheTiltAndResetRestoresTheDefaults()
@@ -132,9 +133,9 @@ public class PauseAndSettingsTests
 		NoExceptions();
 	}
 
-	// Job 11's boards: each flips the setting it is named for; finger control the first time shows the
-	// two-step tutorial, then the view controls again, with only the control board; after that a
-	// switch goes straight back to the pause menu.
+	// The view controls' boards: each flips the setting it is named for; finger control the first
+	// time shows the two-step tutorial, then the view controls again, with only the control board;
+	// after that a switch goes straight back to the pause menu.
 	[Fact]
 	public void ViewControlBoardsFlipTheirSettingsAndFingerControlShowsItsTutorialOnce()
 	{

@@ -63,7 +63,7 @@ public static class Play
 		(T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 }
 
-// Jobs 4 and 5: a level loads behind its loading menu with the first-time menus, and the player shoots.
+// A level loads behind its loading menu with the first-time menus, and the player shoots.
 public class PlayTests
 {
 	[Fact]
@@ -151,7 +151,7 @@ public class PlayTests
 	}
 }
 
-// Job 6: damage, kill bonus, multiplier and the distance and speed bonuses; the score texts.
+// Damage, kill bonus, multiplier and the distance and speed bonuses; the score texts.
 public class ScoringTests
 {
 	static RaycastHit At(Animal a) => new RaycastHit { point = a.GetTargetPoint() };
@@ -178,8 +178,8 @@ public class ScoringTests
 		Assert.Equal(10, goat.currentHitPoints);
 		Assert.True(goat.OnDirectArrowHit(At(goat), 30, Vector3.forward, player, out int kill));
 		Assert.Equal(27, kill);   // (10 left + ceil(0.2 x 40)) x 1.5
-		Assert.True(fox.OnDirectArrowHit(At(fox), 100, Vector3.forward, player, out int fox1));
-		Assert.Equal(144, fox1);   // (30 + 6) x 4
+		Assert.True(fox.OnDirectArrowHit(At(fox), 100, Vector3.forward, player, out int foxKill));
+		Assert.Equal(144, foxKill);   // (30 + 6) x 4
 		Assert.Equal(45 + 27 + 144, player.stageScore);
 
 		Assert.False(goat.OnDirectArrowHit(At(goat), 30, Vector3.forward, player, out int dying));   // no longer alive
@@ -304,7 +304,7 @@ public class ScoringTests
 	}
 }
 
-// Job 7: the computer opponent; the catapult's ducks.
+// The computer opponent; the catapult's ducks.
 public class OpponentTests
 {
 	static ArrowTarget Choose(ComputerArcher opponent, out bool shootable)
@@ -360,8 +360,8 @@ public class OpponentTests
 		left.transform.position = new Vector3(2, 1, 10);
 		left.GetComponent<BoxCollider>().size = new Vector3(10, 4, 0.2f);
 		Host.Frame();
-		Assert.Null(Choose(opponent, out bool any2));
-		Assert.False(any2);
+		Assert.Null(Choose(opponent, out bool anyShootable));
+		Assert.False(anyShootable);
 	}
 
 	[Fact]

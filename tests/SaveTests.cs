@@ -4,7 +4,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Job 19: the save through the ES2 replacement, loaded on the next start; older versions upgraded.
+// The save through the ES2 replacement, loaded on the next start; older versions upgraded.
 public class SaveTests
 {
 	// The next start of the game's configuration on the same save folder.

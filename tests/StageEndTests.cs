@@ -39,7 +39,7 @@ public static class StagePlay
 	public static Archer Opponent() => Singletons.gameManager.opponent;
 }
 
-// Job 8: the end of a stage, its menus, what is saved, and what Ok loads.
+// The end of a stage, its menus, what is saved, and what Ok loads.
 public class StageEndTests
 {
 	const LevelsManager.Level Wilbur = LevelsManager.Level.Wilbur, Bjorn = LevelsManager.Level.Bjorn, Fitzroy = LevelsManager.Level.Fitzroy;
@@ -153,7 +153,7 @@ public class StageEndTests
 	}
 }
 
-// Job 18: after Leonard's second stage, the last-opponent and total-score menus, then the credits
+// After Leonard's second stage, the last-opponent and total-score menus, then the credits
 // and back to the main menu.
 public class CreditsTests
 {

@@ -5,8 +5,8 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Jobs 1, 2, 3, 12, 13 and 20 through the host's main scene: taps on the points Host.Screen()
-// computes, and what the screen and the engine's log then show.
+// Start, menus, Escape and Quit, About and links, and translations through the host's main scene:
+// taps on the points Host.Screen() computes, and what the screen and the engine's log then show.
 public class StartAndMenuTests
 {
 	// The main menu is ready (its boards flapped in) that many times since the launch.
@@ -22,7 +22,7 @@ public class StartAndMenuTests
 		return go != null && go.GetComponentsInChildren<TextMesh>().Any(t => t.text == text) && Shown(text);
 	}
 
-	// Job 1: the first run (no save) loads the Tutorial, its loading menu reading the table.
+	// The first run (no save) loads the Tutorial, its loading menu reading the table.
 	[Fact]
 	public void FirstStartLoadsTheTutorial()
 	{
@@ -33,7 +33,7 @@ public class StartAndMenuTests
 		NoExceptions();
 	}
 
-	// Job 2: a later run slides in the main menu with its boards (Quit on Android), the menu song
+	// A later run slides in the main menu with its boards (Quit on Android), the menu song
 	// plays, and the ready menu asks the plug-in for a review prompt.
 	[Fact]
 	public void LaterStartShowsTheMainMenuAndAsksForAReview()
@@ -46,7 +46,7 @@ public class StartAndMenuTests
 		NoExceptions();
 	}
 
-	// Job 3: New game loads Wilbur's stage One, the loading menu showing his name.
+	// New game loads Wilbur's stage One, the loading menu showing his name.
 	[Fact]
 	public void NewGameLoadsWilburStageOne()
 	{
@@ -57,7 +57,7 @@ public class StartAndMenuTests
 		NoExceptions();
 	}
 
-	// Job 3: Continue opens the resume menu with the unlocked opponents (unpaid: a Buy board for the
+	// Continue opens the resume menu with the unlocked opponents (unpaid: a Buy board for the
 	// final three); Back returns; an opponent loads at its first unbeaten stage.
 	[Fact]
 	public void ContinueOpensTheResumeMenuAndAnOpponentLoadsAtItsFirstUnbeatenStage()
@@ -83,7 +83,7 @@ public class StartAndMenuTests
 		NoExceptions();
 	}
 
-	// Job 12: Escape chooses the shown Back board (and nothing on the main menu, which has none);
+	// Escape chooses the shown Back board (and nothing on the main menu, which has none);
 	// on Android the main menu's Quit board ends the app.
 	[Fact]
 	public void EscapeChoosesTheShownBackBoardAndQuitEndsTheApp()
@@ -106,7 +106,7 @@ public class StartAndMenuTests
 		NoExceptions();
 	}
 
-	// Job 13: About opens the about page in the plug-in's web view, a link opens its store page,
+	// About opens the about page in the plug-in's web view, a link opens its store page,
 	// and each time the main menu comes back. The menu slides out at once, with no stall for the
 	// camera pivot's resting yaw.
 	[Fact]
@@ -125,7 +125,7 @@ public class StartAndMenuTests
 		NoExceptions();
 	}
 
-	// Job 20: a German system language reads the German column (and About opens the German page);
+	// A German system language reads the German column (and About opens the German page);
 	// a key the table lacks shows as "!key" and is logged.
 	[Fact]
 	public void GermanSystemLanguageReadsTheGermanColumnAndAMissingKeyShowsItself()

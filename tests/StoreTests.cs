@@ -6,7 +6,7 @@ using Xunit;
 using Level = LevelsManager.Level;
 using Stage = LevelsManager.Stage;
 
-// Job 14: buying the final three, and the IAP process's states beneath it.
+// Buying the final three, and the IAP process's states beneath it.
 public class BuyFinalThreeTests
 {
 	// Wilbur and Bjorn beaten, Fitzroy reached.

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 17: the tutorial through the host's main scene and Tutorial scene: the how-to-shoot video, the
+// The tutorial through the host's main scene and Tutorial scene: the how-to-shoot video, the
 // deer (injured, killed), the boar, the goat, then Wilbur on the first pass or the main menu later.
 public class TutorialTests
 {
