@@ -72,18 +72,18 @@ public static class ES2
 
 	private static JsonObject Read(string file, ES2Settings settings)
 	{
-		byte[] text = File.ReadAllBytes(file);
+		byte[] data = File.ReadAllBytes(file);
 		if (settings.encrypt)
 		{
 			// A file not encrypted with the password is refused as one with the wrong password.
 			try
 			{
-				if (text.Length < Magic.Length + IvSize || !text.AsSpan(0, Magic.Length).SequenceEqual(Magic))
+				if (data.Length < Magic.Length + IvSize || !data.AsSpan(0, Magic.Length).SequenceEqual(Magic))
 					throw new CryptographicException();
 				using (Aes aes = Aes.Create())
 				{
 					aes.Key = Key(settings.encryptionPassword);
-					text = aes.DecryptCbc(text.AsSpan(Magic.Length + IvSize), text.AsSpan(Magic.Length, IvSize));
+					data = aes.DecryptCbc(data.AsSpan(Magic.Length + IvSize), data.AsSpan(Magic.Length, IvSize));
 				}
 			}
 			catch (CryptographicException e)
@@ -93,7 +93,7 @@ public static class ES2
 		}
 		try
 		{
-			return JsonNode.Parse(text).AsObject();
+			return JsonNode.Parse(data).AsObject();
 		}
 		catch (JsonException e)
 		{

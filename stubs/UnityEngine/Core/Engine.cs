@@ -361,7 +361,7 @@ namespace UnityEngine
                     c.Finish();
                     // Coroutines waiting for this one go on at once, as in Unity.
                     foreach (Coroutine waiter in coroutines.ToArray())
-                        if (!waiter.done && waiter.waitFor == (object)c && frameCount > waiter.yieldFrame) Advance(waiter);
+                        if (!waiter.done && waiter.waitFor == c && frameCount > waiter.yieldFrame) Advance(waiter);
                     return;
                 }
                 IEnumerator e = c.stack.Peek();

@@ -128,17 +128,17 @@ namespace UnityEngine
         {
             byte[] b = File.ReadAllBytes(file);
             int byteRate = 0;
-            long data = 0;
+            long dataSize = 0;
             for (int at = 12; at + 8 <= b.Length;)
             {
                 string id = Encoding.ASCII.GetString(b, at, 4);
                 int size = BitConverter.ToInt32(b, at + 4);
                 if (id == "fmt " && at + 20 <= b.Length) byteRate = BitConverter.ToInt32(b, at + 16);
-                if (id == "data") data = Math.Min(size, b.Length - at - 8);
+                if (id == "dataSize") dataSize = Math.Min(size, b.Length - at - 8);
                 if (size < 0) break;
                 at += 8 + size + (size & 1);
             }
-            return new AudioClip { length = byteRate > 0 ? (float)data / byteRate : 0f };
+            return new AudioClip { length = byteRate > 0 ? (float)dataSize / byteRate : 0f };
         }
     }
 
@@ -272,7 +272,7 @@ namespace UnityEngine
                     }
                     return list;
                 }
-                if (t == typeof(bool)) return s == "true" ? true : s == "false" ? (object)false : throw new FormatException("expected true or false, not '" + s + "'");
+                if (t == typeof(bool)) return s == "true" ? true : s == "false" ? false : throw new FormatException("expected true or false, not '" + s + "'");
                 if (t.IsEnum)
                 {
                     long bits = 0;
